@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class JsonReader : MonoBehaviour
+{
+    public TextAsset jsonFile;
+
+    public Session LoadSessionFromJson()
+    {
+        // JsonUtility ignores unknown keys and leaves missing fields at their defaults.
+        Session session = JsonUtility.FromJson<Session>(jsonFile.text);
+        return session;
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class shadow : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
