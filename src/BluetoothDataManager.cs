@@ -511,7 +511,7 @@ public class BluetoothDataManager : MonoBehaviour
                     {
                         Debug.Log($"BDM - UpdateTargetPower : Transmission de la commande {targetPower}W au connecteur {conn.GetDeviceId()}");
                         // The float target is truncated, not rounded, e.g. 249.9 W is sent as 249.
-                        conn.UpdateTargetPower((int)targetPower);
+                        conn.UpdateTargetPower((int)targetPower, true);
                     }
                 }
             }
@@ -538,7 +538,7 @@ public class BluetoothDataManager : MonoBehaviour
                         Debug.Log($"BDM - UpdateGrade : Transmission de la commande {targetGrade}% au connecteur {conn.GetDeviceId()}");
                         // The grade is sent as a whole percent; the remaining arguments are fixed
                         // values passed on every call.
-                        conn.UpdateTargetGrade(targetGrade, 0f, 40, 3200);
+                        conn.UpdateTargetGrade(targetGrade, 0f, 40, 3200, true);
                     }
                 }
             }

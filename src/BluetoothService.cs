@@ -15,7 +15,7 @@ public class BluetoothService
         Value = 0f;
     }
 
-    public BluetoothService(string uuid, bool isConnected, float value)
+    public BluetoothService(string uuid, bool isConnected, float value = 0f)
     {
         UUID = uuid;
         IsConnected = isConnected;

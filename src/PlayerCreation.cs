@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.SceneManagement;
-using ZalteVia.Authentication;
+using EndlessCycle.Authentication;
 
 public class PlayerCreation : MonoBehaviour
 {

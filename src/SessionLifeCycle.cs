@@ -159,9 +159,9 @@ public class SessionLifeCycle : MonoBehaviour
             timestamp: totalSessionTime,
             power: dataComputationManager.Power,
             cadence: dataComputationManager.Cadence,
-            speed: dataComputationManager.CurrentSpeedKmh,
-            distance: dataComputationManager.Distancekm,
-            heartrate: dataComputationManager.HeartRate
+            speedKmh: dataComputationManager.CurrentSpeedKmh,
+            distancekm: dataComputationManager.Distancekm,
+            bpm: dataComputationManager.HeartRate
         );
         sessionData.AddData(log);
     }

@@ -152,7 +152,7 @@ public class SessionManager : MonoBehaviour
         InitializeListeners();
 
         Debug.Log($"SessionManager - ✅ Session type: {navigationManager.sessionType}");
-        if(navigationManager.sessionType == Navigation.SessionType.SESSION)
+        if(navigationManager.sessionType == Navigation.SessionType.FTP)
         {
             SessionInit();
         }
@@ -359,7 +359,7 @@ public class SessionManager : MonoBehaviour
         {
             case SessionStatus.EnCours:
 
-                if(navigationManager.sessionType != Navigation.SessionType.SESSION)
+                if(navigationManager.sessionType != Navigation.SessionType.FTP)
                 {
                     break;
                 }

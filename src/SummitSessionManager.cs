@@ -692,7 +692,7 @@ public class SummitSessionManager : MonoBehaviour
         else
         {
             // Fallback simple porte procédurale blanche
-            startPortalInstance = SimplePortalFactory.Create(width: 2.5f, height: 3.2f);
+            startPortalInstance = SimplePortalFactory.Create(innerRadius: 2.5f, outerRadius: 3.2f);
             startPortalInstance.transform.SetPositionAndRotation(pos, rot);
         }
         // worldPositionStays is true, so the portal keeps the world pose it was given while
@@ -753,7 +753,7 @@ public class SummitSessionManager : MonoBehaviour
         }
         else
         {
-            endPortalInstance = SimplePortalFactory.Create(width: 2.5f, height: 3.2f);
+            endPortalInstance = SimplePortalFactory.Create(innerRadius: 2.5f, outerRadius: 3.2f);
             endPortalInstance.transform.SetPositionAndRotation(pos, rot);
         }
         endPortalInstance.transform.SetParent(roadSplineGenerator.transform, true);
