@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using EndlessCycle.Server;
 using Host;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -12,13 +14,42 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>The server stand-in on a loopback port, one per test class.</summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public readonly WebApplication App;
+        public readonly string Url;
+        public ServerFixture()
+        {
+            App = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            App.StartAsync().Wait();
+            Url = App.Urls.First();
+        }
+        public ServerState State => ServerApp.State(App);
+
+        /// <summary>Opens an account on the server and returns its token.</summary>
+        public string SignUp(string name, string email, string password = "password1", int ftp = 250)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var body = new System.Net.Http.StringContent(System.Text.Json.JsonSerializer.Serialize(new
+            {
+                username = name, email, password, gender = "male", birthdate = "1990-01-01", weight = 70, fitness_level = 3, ftp
+            }), System.Text.Encoding.UTF8, "application/json");
+            string answer = http.PostAsync(Url + "/auth/register", body).Result.Content.ReadAsStringAsync().Result;
+            return System.Text.Json.JsonDocument.Parse(answer).RootElement.GetProperty("token").GetString();
+        }
+        public void Dispose() => App.StopAsync().Wait();
+    }
+
     public static class TestKit
     {
         public static string DataDir;
 
-        /// <summary>Destroys everything, points persistentDataPath at a new folder and registers the scenes.</summary>
-        public static string Fresh()
+        /// <summary>Destroys everything, points persistentDataPath at a new folder and registers the
+        /// scenes; web requests go to the server given, or nowhere.</summary>
+        public static string Fresh(ServerFixture server = null)
         {
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", server?.Url ?? "http://127.0.0.1:9");
             EngineLoop.Reset();
             DataDir = Path.Combine(Path.GetTempPath(), "endless-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
