@@ -112,7 +112,7 @@ namespace UnityEngine
             if (from is Transform) return;
             foreach (FieldInfo f in AllFields(from.GetType()))
             {
-                if (f.Name.Contains("<gameObject>") || f.IsInitOnly && f.DeclaringType.Assembly == typeof(Object).Assembly && f.FieldType == typeof(GameObject)) continue;
+                if (f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(MonoBehaviour)) continue;
                 f.SetValue(to, CopyValue(f.GetValue(from), map));
             }
         }
