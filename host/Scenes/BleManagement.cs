@@ -56,7 +56,7 @@ namespace Host
             nav.backButton = Btn("BackButton", canvas.transform, "<");
             nav.toPlayerSelectorButton = Btn("PlayerSelectorButton", canvas.transform);
 
-            GameObject popup = Obj("ConnexionPopup", canvas.transform);
+            GameObject popup = Obj("ConnexionPopup", canvas.transform, false);
             Set("connexionPopup", popup);
             scanner.connectingTitle = Text("Title", popup.transform);
             Set("connexionText", Text("Text", popup.transform));
