@@ -9,6 +9,7 @@ namespace Host
         {
             EngineLoop.RegisterScene("Player Selector", PlayerSelector);
             EngineLoop.RegisterScene("Admin", Admin);
+            EngineLoop.RegisterScene("BLE Management", BleManagement);
         }
     }
 }
