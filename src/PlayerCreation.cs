@@ -452,6 +452,7 @@ public class PlayerCreation : MonoBehaviour
                 Debug.Log("Utilisateur enregistré avec succès via l'API");
 
                 // Redirection vers la demande d'autorisation Strava
+                step = 4;
                 LoadStep(4);
             }
             else

@@ -8,6 +8,9 @@ namespace Host
         public static void RegisterAll()
         {
             EngineLoop.RegisterScene("Player Selector", PlayerSelector);
+            EngineLoop.RegisterScene("Player Creation 2", PlayerCreation);
+            EngineLoop.RegisterScene("Player Login", PlayerLogin);
+            EngineLoop.RegisterScene("User Account", UserAccount);
         }
     }
 }

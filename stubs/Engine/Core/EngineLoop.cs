@@ -188,11 +188,7 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
-            foreach (var item in destroyQueue.Where(d => d.due <= Time.time).ToList())
-            {
-                destroyQueue.Remove(item);
-                DestroyNow(item.obj);
-            }
+            DestroyDue();
             if (pendingScene == null) return;
             string name = pendingScene;
             pendingScene = null;
@@ -208,6 +204,17 @@ namespace UnityEngine
                     if (c != null && c.gameObject.activeInHierarchy) Wake((MonoBehaviour)c);
             }
             SceneManager.RaiseLoaded();
+            // As in Unity, an object the new scene destroys in Awake (a duplicate singleton) is gone before any Start.
+            DestroyDue();
+        }
+
+        static void DestroyDue()
+        {
+            foreach (var item in destroyQueue.Where(d => d.due <= Time.time).ToList())
+            {
+                destroyQueue.Remove(item);
+                DestroyNow(item.obj);
+            }
         }
     }
 }
