@@ -28,13 +28,16 @@ namespace Host
             }
         }
 
-        /// <summary>Runs frames until no web request is in flight (or the time is up).</summary>
+        /// <summary>Runs frames until no web request is in flight (or the time is up), and one more frame
+        /// after the last one ends so that whatever waits for it (a coroutine) has run.</summary>
         public static void Settle(float maxSeconds = 10f)
         {
             EngineLoop.Step(FrameSeconds);
-            for (float t = 0; t < maxSeconds && (UnityWebRequest.InFlight > 0 || t < 0.2f); t += FrameSeconds)
+            bool busy = false;
+            for (float t = 0; t < maxSeconds && (busy || UnityWebRequest.InFlight > 0 || t < 0.2f); t += FrameSeconds)
             {
-                if (UnityWebRequest.InFlight > 0) Thread.Sleep((int)(FrameSeconds * 1000));
+                busy = UnityWebRequest.InFlight > 0;
+                if (busy) Thread.Sleep((int)(FrameSeconds * 1000));
                 EngineLoop.Step(FrameSeconds);
             }
         }

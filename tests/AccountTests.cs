@@ -29,10 +29,9 @@ namespace Tests
             SavePlayers(saved);
         }
 
-        /// <summary>Runs a command, then lets any answer it waits for arrive.</summary>
-        static void Do(string command)
+        static void GoTo(int scene)
         {
-            Run(command);
+            Navigation.Instance.GoToScene(scene);
             Commands.Settle();
         }
 
@@ -59,7 +58,7 @@ namespace Tests
                         + $" Canvas/Step{s}/{input.field} {text}");
                 }
                 if (s == 3 && field == "FtpInput") Run("type Canvas/Step3/FtpInput " + value);
-                Do($"click Canvas/Step{s}/{(s == 3 ? "Create" : "Continue")}");
+                Run($"click Canvas/Step{s}/{(s == 3 ? "Create" : "Continue")}");
             }
         }
 
@@ -68,13 +67,13 @@ namespace Tests
         {
             Start(Rider("Alice", NewEmail()));
             Load("Player Selector");
-            Do("click Canvas/AddPlayerButton");
+            Run("click Canvas/AddPlayerButton");
             Assert.Equal("Player Creation 2", Scene);
 
             Fresh();
             SavePlayers(Rider("Alice", NewEmail()));
             Load("Player Selector");
-            Do("click Canvas/AddPlayerButton");
+            Run("click Canvas/AddPlayerButton");
             Assert.Equal("Player Selector", Scene);
             Assert.Equal("Internet connection required for adding a player", Text("Canvas/ErrorText"));
         }
@@ -88,13 +87,13 @@ namespace Tests
             FillTo(2, email);
             Assert.Contains("input Canvas/Step3/FtpInput: 210", Screen()); // FTPEstimator: 70 kg x 3.0 W/kg
             Run("type Canvas/Step3/FtpInput 240");
-            Do("click Canvas/Step3/Create");
+            Run("click Canvas/Step3/Create");
             Assert.Contains("button Canvas/Step4/Ignore", Screen());
             Player saved = Saved(email);
             Assert.Equal(("Rider", 240, "Homme", "Intermédiaire"), (saved.Name, saved.FTP, saved.Sex, saved.FitnessLevel));
             Account account = server.State.ByToken(saved.AuthToken);
             Assert.Equal((email, 240, "male", 3, "1990-01-01"), (account.Email, account.Ftp, account.Gender, account.FitnessLevel, account.Birthdate));
-            Do("click Canvas/Step4/Ignore");
+            Run("click Canvas/Step4/Ignore");
             Assert.Equal("BLE Management", Scene);
         }
 
@@ -108,10 +107,10 @@ namespace Tests
             FillTo(0, email);
             Assert.Contains("input Canvas/ExistingUser/EmailInput: " + email, Screen());
             Run("type Canvas/ExistingUser/PasswordInput wrongpass");
-            Do("click Canvas/ExistingUser/LogIn");
+            Run("click Canvas/ExistingUser/LogIn");
             Assert.Equal("Email ou mot de passe incorrect.", Text("Canvas/ExistingUser/ErrorText"));
             Run("type Canvas/ExistingUser/PasswordInput password1");
-            Do("click Canvas/ExistingUser/LogIn");
+            Run("click Canvas/ExistingUser/LogIn");
             Assert.Equal("BLE Management", Scene);
             Player saved = Saved(email);
             Assert.Equal(("Bob", 310), (saved.Name, saved.FTP));
@@ -125,14 +124,14 @@ namespace Tests
             server.SignUp("Carol", email, ftp: 220);
             Start(Rider("Carol", email));
             Load("Player Selector");
-            Do("click Canvas/Players/PlayerButton(Clone)");
+            Run("click Canvas/Players/PlayerButton(Clone)");
             Assert.Equal("Player Login", Scene);
             Assert.Contains("input Canvas/EmailInput: " + email, Screen());
             Run("type Canvas/PasswordInput wrongpass");
-            Do("click Canvas/LogIn");
+            Run("click Canvas/LogIn");
             Assert.Equal("Email ou mot de passe incorrect", Text("Canvas/ErrorText"));
             Run("type Canvas/PasswordInput password1");
-            Do("click Canvas/LogIn");
+            Run("click Canvas/LogIn");
             Assert.Equal("BLE Management", Scene);
             Assert.Equal(220, Saved(email).FTP);
             Assert.NotNull(server.State.ByToken(Saved(email).AuthToken));
@@ -145,7 +144,7 @@ namespace Tests
             string token = server.SignUp("Dan", email, ftp: 280);
             Start(Rider("Old name", email, token));
             Load("Player Selector");
-            Do("click Canvas/Players/PlayerButton(Clone)");
+            Run("click Canvas/Players/PlayerButton(Clone)");
             Assert.Equal("BLE Management", Scene);
             Player saved = Saved(email);
             Assert.Equal(("Dan", 280), (saved.Name, saved.FTP));
@@ -159,8 +158,8 @@ namespace Tests
             Start(Rider("Alice", NewEmail()));
             Load("Player Selector");
             PlayersDataManager.Instance.SetCurrentPlayer(PlayersDataManager.Instance.players[0]);
-            Do("click Canvas/SkipPlayerButton");
-            Do("click Canvas/SkipPlayerPopup/Confirm");
+            Run("click Canvas/SkipPlayerButton");
+            Run("click Canvas/SkipPlayerPopup/Confirm");
             Assert.Equal("BLE Management", Scene);
             Assert.Null(PlayersDataManager.Instance.GetCurrentPlayer());
         }
@@ -171,8 +170,7 @@ namespace Tests
             Load("Player Selector");
             PlayersDataManager.Instance.SetCurrentPlayer(PlayersDataManager.Instance.players[0]);
             Load("Session Selector");
-            Navigation.Instance.GoToScene(6); // the Session Selector's account button
-            Commands.Settle();
+            GoTo(6); // the Session Selector's account button
         }
 
         [Fact]
@@ -185,15 +183,14 @@ namespace Tests
             Assert.Equal(("Eve", email, "250 W"), (Text("Canvas/Name"), Text("Canvas/Email"), Text("Canvas/FTP")));
             Assert.Equal("Se connecter à Strava", Text("Canvas/StravaButton/Text"));
             string french = Text("Canvas/Title");
-            Do("click Canvas/LanguageButton");
-            Do("click Canvas/LanguagesPopup/English");
+            Run("click Canvas/LanguageButton");
+            Run("click Canvas/LanguagesPopup/English");
             Assert.NotEqual(french, Text("Canvas/Title"));
             Assert.Equal("Log out", Text("Canvas/Logout/Text"));
-            Do("click Canvas/Back");
+            Run("click Canvas/Back");
             Assert.Equal("Session Selector", Scene);
-            Navigation.Instance.GoToScene(6);
-            Commands.Settle();
-            Do("click Canvas/Logout");
+            GoTo(6);
+            Run("click Canvas/Logout");
             Assert.Equal("Player Selector", Scene);
             Assert.NotNull(Saved(email));
         }
@@ -206,8 +203,8 @@ namespace Tests
             string email = NewEmail();
             Start(Rider("Fay", email, server.SignUp("Fay", email)), Rider("Other", NewEmail()));
             OpenAccount();
-            Do($"click Canvas/{button}");
-            Do($"click Canvas/{button}Popup/Confirm");
+            Run($"click Canvas/{button}");
+            Run($"click Canvas/{button}Popup/Confirm");
             Assert.Equal("Player Selector", Scene);
             Assert.Null(Saved(email));
             Assert.Equal(accountKept, server.State.EmailExists(email));
@@ -221,12 +218,9 @@ namespace Tests
             string email = NewEmail();
             FillTo(3, email);
             Assert.Equal("Se connecter à Strava", Text("Canvas/Step4/StravaButton/Text"));
-            Do("click Canvas/Step4/StravaButton");
-            Commands.Wait(0.5f);
-            Commands.Settle();
+            Run("click Canvas/Step4/StravaButton");
             Assert.Equal("BLE Management", Scene);
-            Navigation.Instance.GoToScene(6);
-            Commands.Settle();
+            GoTo(6);
             Assert.Equal("Connecté à Strava", Text("Canvas/StravaButton/Text"));
             Assert.Contains("button Canvas/StravaButton (not interactable)", Screen());
         }
@@ -268,7 +262,7 @@ namespace Tests
             {
                 FillTo(2, email);
                 server.SignUp("Taken", email); // registered elsewhere between the check and the creation
-                Do("click Canvas/Step3/Create");
+                Run("click Canvas/Step3/Create");
             }
             else
             {
@@ -286,7 +280,7 @@ namespace Tests
             server.State.Refresh(token);
             Start(Rider("Gus", email, token));
             Load("Player Selector");
-            Do("click Canvas/Players/PlayerButton(Clone)");
+            Run("click Canvas/Players/PlayerButton(Clone)");
             Assert.Equal("Player Login", Scene);
             Assert.Contains("input Canvas/EmailInput: " + email, Screen());
         }
