@@ -10,6 +10,9 @@ namespace Host
             EngineLoop.RegisterScene("Player Selector", PlayerSelector);
             EngineLoop.RegisterScene("Admin", Admin);
             EngineLoop.RegisterScene("BLE Management", BleManagement);
+            EngineLoop.RegisterScene("Player Creation 2", PlayerCreation);
+            EngineLoop.RegisterScene("Player Login", PlayerLogin);
+            EngineLoop.RegisterScene("User Account", UserAccount);
         }
     }
 }
