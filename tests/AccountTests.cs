@@ -20,11 +20,10 @@ namespace Tests
 
         static string NewEmail() => Guid.NewGuid().ToString("N")[..8] + "@example.org";
 
-        /// <summary>A fresh start on the server, with BLE Management and Session Selector as empty scenes.</summary>
+        /// <summary>A fresh start on the server, with Session Selector as an empty scene.</summary>
         void Start(params Player[] saved)
         {
             Fresh(server);
-            EngineLoop.RegisterScene("BLE Management", () => { });
             EngineLoop.RegisterScene("Session Selector", () => { });
             SavePlayers(saved);
         }
