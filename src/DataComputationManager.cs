@@ -78,9 +78,9 @@ public class DataComputationManager : MonoBehaviour
     {
         bluetoothDataManager = FindObjectOfType<BluetoothDataManager>(); 
 
-        // In demo mode the current player's weight is used; otherwise the physics always uses a
-        // fixed 70 kg rider.
-        if (Navigation.Instance.isDemo)
+        // A logged-in rider's weight is used; in demo mode, with no current player, the physics
+        // uses a fixed 70 kg rider.
+        if (!Navigation.Instance.isDemo)
         {
             cyclingPhysics = new CyclingPhysics(PlayersDataManager.Instance.GetCurrentPlayer().Weight);
         }

@@ -8,6 +8,8 @@ namespace Host
         public static void RegisterAll()
         {
             EngineLoop.RegisterScene("Player Selector", PlayerSelector);
+            EngineLoop.RegisterScene("Session Selector", SessionSelectorScene);
+            EngineLoop.RegisterScene("Endless Session Purple", EndlessSessionPurple);
         }
     }
 }

@@ -188,11 +188,7 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
-            foreach (var item in destroyQueue.Where(d => d.due <= Time.time).ToList())
-            {
-                destroyQueue.Remove(item);
-                DestroyNow(item.obj);
-            }
+            DestroyDue();
             if (pendingScene == null) return;
             string name = pendingScene;
             pendingScene = null;
@@ -208,6 +204,17 @@ namespace UnityEngine
                     if (c != null && c.gameObject.activeInHierarchy) Wake((MonoBehaviour)c);
             }
             SceneManager.RaiseLoaded();
+            // As in Unity, what the new scene's Awake destroyed (a duplicate singleton) goes before it could Start.
+            DestroyDue();
+        }
+
+        static void DestroyDue()
+        {
+            foreach (var item in destroyQueue.Where(d => d.due <= Time.time).ToList())
+            {
+                destroyQueue.Remove(item);
+                DestroyNow(item.obj);
+            }
         }
     }
 }
