@@ -365,7 +365,7 @@ public class SessionManager : MonoBehaviour
                 }
 
                 // The phase timer only advances while the status is EnCours and the type is
-                // SESSION, so pausing or free-riding freezes the workout timers.
+                // FTP, so pausing or free-riding freezes the workout timers.
                 currentPhaseTime += Time.deltaTime;
 
                 UpdateCurrentPhase();
