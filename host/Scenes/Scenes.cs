@@ -13,6 +13,8 @@ namespace Host
             EngineLoop.RegisterScene("Player Creation 2", PlayerCreation);
             EngineLoop.RegisterScene("Player Login", PlayerLogin);
             EngineLoop.RegisterScene("User Account", UserAccount);
+            EngineLoop.RegisterScene("Session Selector", SessionSelectorScene);
+            EngineLoop.RegisterScene("Endless Session Purple", EndlessSessionPurple);
         }
     }
 }
