@@ -20,11 +20,10 @@ namespace Tests
 
         static string NewEmail() => Guid.NewGuid().ToString("N")[..8] + "@example.org";
 
-        /// <summary>A fresh start on the server, with Session Selector as an empty scene.</summary>
+        /// <summary>A fresh start on the server.</summary>
         void Start(params Player[] saved)
         {
             Fresh(server);
-            EngineLoop.RegisterScene("Session Selector", () => { });
             SavePlayers(saved);
         }
 
