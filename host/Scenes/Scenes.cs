@@ -8,6 +8,7 @@ namespace Host
         public static void RegisterAll()
         {
             EngineLoop.RegisterScene("Player Selector", PlayerSelector);
+            EngineLoop.RegisterScene("Summit Session", SummitSession);
         }
     }
 }
