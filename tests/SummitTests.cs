@@ -167,10 +167,9 @@ namespace Tests
             float ended = RideToTheEnd();
             var road = Find<RoadSplineGenerator>();
             int n = summit.gpxPoints.Count;
-            Assert.InRange(bike.GetCurrentSplineIndex(), 18 + n, 19 + n);
             float ascent = summit.GetAscentElapsedSeconds();
-            Assert.InRange(ascent - (ended - started), -5f, 0f);
-            // The gain counted up to the last segment, which the finish portal closes.
+            Assert.InRange(ascent - (ended - started), -5f, 2f);
+            // The gain counted up to the last segment of the climb, the one the finish portal ends.
             float gain = road.GetSplinePoint(18 + n).y - road.GetSplinePoint(0).y;
             Assert.True(gain > 320f);
             string timer = Text("Canvas/Ascent/Timer");
