@@ -184,7 +184,7 @@ namespace Tests
             Run("click Canvas/ignoreStrava");
             Dictionary<string, string> ride = server.State.Rides().Single().Fields;
             Assert.Equal(("SUMMIT", "0", Mathf.RoundToInt(gain).ToString()), (ride["sessionType"], ride["sessionId"], ride["denivPositif"]));
-            Assert.Equal(ascent, float.Parse(ride["ascentTime"], CultureInfo.InvariantCulture), 2);
+            Assert.Equal(ascent, float.Parse(ride["ascentTime"], CultureInfo.InvariantCulture), 0.01f);
         }
 
         [Fact]
