@@ -15,6 +15,7 @@ namespace Host
             EngineLoop.RegisterScene("User Account", UserAccount);
             EngineLoop.RegisterScene("Session Selector", SessionSelectorScene);
             EngineLoop.RegisterScene("Endless Session Purple", EndlessSessionPurple);
+            EngineLoop.RegisterScene("Summit Session", SummitSession);
         }
     }
 }
