@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using EndlessCycle.Server;
 using Host;
 using UnityEngine;
@@ -76,14 +75,14 @@ namespace Tests
         {
             Fresh();
             SavePlayers(Rider("Alice", "alice@example.org"));
-            MethodInfo panelIn = typeof(Scenes).GetMethod("SummitSelectorIn", BindingFlags.NonPublic | BindingFlags.Static);
-            EngineLoop.RegisterScene("Summit Panel", () => { SceneKit.Common(); panelIn.Invoke(null, new object[] { SceneKit.Obj("SummitPanel") }); });
-            Load("Summit Panel");
+            Load("Player Selector");
             PlayersDataManager.Instance.SetCurrentPlayer(PlayersDataManager.Instance.players[0]);
+            Load("Session Selector");
+            Run("click Canvas/Menu/SummitButton");
 
-            const string card = "SummitPanel/Climbs/GpxCard(Clone)";
+            const string card = "Canvas/Summit/Climbs/GpxCard(Clone)";
             Assert.Equal(Directory.GetFiles(Path.Combine(Application.streamingAssetsPath, "gpx"), "*.gpx").Length,
-                Screen().Count(l => l.StartsWith("button SummitPanel/Climbs/")));
+                Screen().Count(l => l.StartsWith("button Canvas/Summit/Climbs/")));
             Assert.Equal("Col_du_Test", Text(card + "/Name"));
             Assert.Equal("5,07 km", Text(card + "/Second/Distance"));
             Assert.Equal("328 m", Text(card + "/Second/Deniv"));
