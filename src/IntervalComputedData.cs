@@ -96,25 +96,24 @@ public class IntervalComputedData
 
     void EstimateIntervalFTP(){
         float FTPCoeff;
-        // Thresholds compare Duration directly against the minute values in these comments.
-        if( Duration <= 1 ){ // 1 min, coeff à 0.7
+        if( Duration <= 60 ){ // 1 min, coeff à 0.7
             FTPCoeff = 0.7f;
-        } else if ( Duration <= 3 ){ // 2 min (2:30 m), coeff à 0.80
+        } else if ( Duration <= 180 ){ // 2 min (2:30 m), coeff à 0.80
             FTPCoeff = 0.80f;
-        } else if ( Duration <= 5 ){ // 5 min
+        } else if ( Duration <= 300 ){ // 5 min
             FTPCoeff = 0.84f;
-        } else if ( Duration <= 8 ){ // 8 min
+        } else if ( Duration <= 480 ){ // 8 min
             FTPCoeff = 0.90f;
-        } else if ( Duration <= 20 ){ // 20 min
+        } else if ( Duration <= 1200 ){ // 20 min
             FTPCoeff = 0.95f;
-        } else if ( Duration <= 40 ){ // 40 min
+        } else if ( Duration <= 2400 ){ // 40 min
             FTPCoeff = 0.98f;          
-        } else if ( Duration <= 60 ){ // 1h
+        } else if ( Duration <= 3600 ){ // 1h
             FTPCoeff = 1;
         } else { 
             FTPCoeff = 1.02f;
         }
-        // Example: 5 at or under duration and 250 W average give 0.84 × 250 = 210.
+        // Example: 5 min (300 s) and 250 W average give 0.84 × 250 = 210.
         if (AvgPower.HasValue) {
             EstimatedFTP = FTPCoeff * AvgPower;
         }

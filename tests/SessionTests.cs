@@ -235,11 +235,11 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(194, 194, 300, 1f, 197.88f)]    // in the target zone: the power ratio
-        [InlineData(194, 215, 60, 0.9f, 215f)]      // another zone but within 5 % (ratio capped at 1)
-        [InlineData(194, 178, 20, 0.734f, 169.1f)]  // within 10 % of the zone's bounds
-        [InlineData(194, 150, 3, 0f, 120f)]         // too far off
-        [InlineData(100, 100, 1, 1f, 70f)]
+        [InlineData(194, 194, 300, 1f, 162.96f)]    // in the target zone: the power ratio; 5 min: 0.84
+        [InlineData(194, 215, 3600, 0.9f, 215f)]    // another zone but within 5 % (ratio capped at 1); 1 h: 1
+        [InlineData(194, 178, 1200, 0.734f, 169.1f)] // within 10 % of the zone's bounds; 20 min: 0.95
+        [InlineData(194, 150, 180, 0f, 120f)]       // too far off; 3 min: 0.8
+        [InlineData(100, 100, 60, 1f, 70f)]         // 1 min: 0.7
         public void IntervalScoreAndFtpEstimate(int target, float avg, float duration, float score, float ftp)
         {
             Fresh();
@@ -261,7 +261,7 @@ namespace Tests
             };
             var stats = new IntervalStats(intervals, 100f);
             Assert.Equal((0.5f * 600 + 1.5f * 300 * 0.8f * 140 / 166 + 60) / (0.5f * 600 + 1.5f * 300 + 60), stats.Score, 4);
-            Assert.Equal((122, 142), (stats.AverageEstimatedFTP, stats.HighestEstimatedFTP));
+            Assert.Equal((106, 117), (stats.AverageEstimatedFTP, stats.HighestEstimatedFTP));
             Assert.Equal((0, 0), (new IntervalStats(intervals, 200f).AverageEstimatedFTP, new IntervalStats(intervals, 200f).HighestEstimatedFTP));
             Assert.Equal(1f, new IntervalStats(null, 200f).Score);
         }
