@@ -714,7 +714,7 @@ public class SessionLifeCycle : MonoBehaviour
             dataComputationManager.Distancekm,
             finalDplus,
             finalAscentSeconds,
-            sessionData.Stats.Score,
+            100f * sessionData.Stats.Score,
             sessionData.Stats.HighestEstimatedFTP,
             sessionData.Stats.AverageEstimatedFTP
             ));

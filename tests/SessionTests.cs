@@ -23,7 +23,8 @@ namespace Tests
 
         /// <summary>A saved rider with an account (the current player unless demo), the simulated trainer
         /// and strap connected as BLE Management leaves them, then Session Selector.</summary>
-        string Start(bool demo = false, string token = null)
+        string Start(bool demo = false, string token = null) => Start(server, demo, token);
+        internal static string Start(ServerFixture server, bool demo = false, string token = null)
         {
             Fresh(server);
             string email = Guid.NewGuid().ToString("N") + "@example.org";
@@ -45,7 +46,7 @@ namespace Tests
         static List<string> Names(string content) =>
             Screen().Where(l => l.StartsWith("text " + content) && l.Contains("/Top/Name: ")).Select(l => l.Split(": ", 2)[1]).ToList();
         /// <summary>Runs frames until the summary is shown (its stats are computed on a worker thread).</summary>
-        static void Summary()
+        internal static void Summary()
         {
             for (int i = 0; i < 400 && Text(Stats + "Duration/Measure") == null; i++) { System.Threading.Thread.Sleep(5); Commands.Wait(0.05f); }
         }

@@ -1,5 +1,6 @@
 // Scene "Admin": ERG target with + and −, the slope target and its five buttons, the live power,
-// the GPX list (the first climb's road is built on the Admin object) and the FIT test button.
+// the GPX list (the first climb's road is built on the Admin object), the FIT test button and
+// FitCheck (logs the FIT protocol version).
 using UnityEngine;
 using static Host.SceneKit;
 
@@ -12,6 +13,7 @@ namespace Host
             Common();
             Add<Camera>("Main Camera").tag = "MainCamera";
             var admin = Add<Admin>("Admin");
+            Add<FitCheck>("FitCheck");
             Transform canvas = Obj("Canvas").transform;
 
             Transform erg = Obj("ERG", canvas).transform;

@@ -1,6 +1,7 @@
 // Scene "Endless Session Purple": a structured workout or a free ride on the endless road.
 // SessionManager (steps, timers, ERG target, zones), SessionLifeCycle (start, pause, stop, summary,
-// end steps), DataComputationManager and BluetoothDataDisplayer, the road, the bike, camera and light.
+// end steps with the Strava step and the upload), DataComputationManager and BluetoothDataDisplayer,
+// the road, the bike, camera and light.
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -76,9 +77,12 @@ namespace Host
             life.backtomenu = Btn("BackToMenuButton", after.transform);
             life.continueToFreeride = manager.continueToFreeride = Btn("ContinueFreeRideButton", after.transform);
 
-            // The end steps: the Strava step (issue 6 adds the Strava component), the loader and the FTP step.
+            // The end steps: the Strava step (its Strava component, link and ignore buttons), the loader and the FTP step.
             GameObject end = life.endSteps = Obj("EndSteps", canvas.transform, false);
             GameObject strava = life.step1Strava = Obj("Strava", end.transform);
+            var link = strava.AddComponent<Strava>();
+            link.authButton = Btn("StravaButton", strava.transform);
+            link.authButtonText = link.authButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
             life.ignoreStrava = Btn("IgnoreButton", strava.transform);
             life.endLoader = Obj("Loader", end.transform);
             GameObject ftpStep = Obj("FTP", end.transform, false);
