@@ -180,7 +180,8 @@ namespace Tests
             Assert.Equal(timer, Text("Canvas/Ascent/Timer"));
 
             Run("click Canvas/Menu/AfterTraining/BackToMenu");
-            Run("click Canvas/ignoreStrava");
+            Commands.Wait(3f);
+            Run("click Canvas/EndSteps/Strava/IgnoreButton");
             Dictionary<string, string> ride = server.State.Rides().Single().Fields;
             Assert.Equal(("SUMMIT", "0", Mathf.RoundToInt(gain).ToString()), (ride["sessionType"], ride["sessionId"], ride["denivPositif"]));
             Assert.Equal(ascent, float.Parse(ride["ascentTime"], CultureInfo.InvariantCulture), 0.01f);

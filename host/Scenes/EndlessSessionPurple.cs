@@ -77,14 +77,7 @@ namespace Host
             life.backtomenu = Btn("BackToMenuButton", after.transform);
             life.continueToFreeride = manager.continueToFreeride = Btn("ContinueFreeRideButton", after.transform);
 
-            // The end steps: the Strava step (its Strava component, link and ignore buttons), the loader and the FTP step.
-            GameObject end = life.endSteps = Obj("EndSteps", canvas.transform, false);
-            GameObject strava = life.step1Strava = Obj("Strava", end.transform);
-            var link = strava.AddComponent<Strava>();
-            link.authButton = Btn("StravaButton", strava.transform);
-            link.authButtonText = link.authButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            life.ignoreStrava = Btn("IgnoreButton", strava.transform);
-            life.endLoader = Obj("Loader", end.transform);
+            GameObject end = EndSteps(life, canvas.transform);
             GameObject ftpStep = Obj("FTP", end.transform, false);
             manager.FTPinput = Input("FTPInput", ftpStep.transform);
             manager.ignoreFTP = Btn("IgnoreButton", ftpStep.transform);
@@ -166,6 +159,20 @@ namespace Host
             };
             road.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Road" };
             return road;
+        }
+
+        /// <summary>The end steps of a ride: the Strava step (its Strava component, link and ignore
+        /// buttons) and the loader.</summary>
+        static GameObject EndSteps(SessionLifeCycle life, Transform canvas)
+        {
+            GameObject end = life.endSteps = Obj("EndSteps", canvas, false);
+            GameObject strava = life.step1Strava = Obj("Strava", end.transform);
+            var link = strava.AddComponent<Strava>();
+            link.authButton = Btn("StravaButton", strava.transform);
+            link.authButtonText = link.authButton.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            life.ignoreStrava = Btn("IgnoreButton", strava.transform);
+            life.endLoader = Obj("Loader", end.transform);
+            return end;
         }
     }
 }

@@ -75,6 +75,7 @@ namespace Host
                 string[] part = stat.Split('/');
                 Text(part[1], stats.Find(part[0]) ?? Obj(part[0], stats).transform);
             }
+            EndSteps(life, canvas.transform);
             Wire(canvas);
         }
     }
