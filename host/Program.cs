@@ -14,6 +14,8 @@ namespace Host
             bool quit = false;
             Application.quitHandler = () => quit = true;
             SceneManager.LoadScene("Player Selector");
+            EngineLoop.Step(Commands.FrameSeconds);
+            EngineLoop.ApplicationFocus(true);
             Commands.Settle();
             Console.WriteLine("ready: type screen, click PATH, type PATH TEXT, choose PATH N, wait SECONDS, open URL or quit");
             string line;

@@ -71,6 +71,21 @@ namespace Tests
         }
 
         [Fact]
+        public void LosingFocusPausesGameTimeAndRegainingItResumes()
+        {
+            Fresh();
+            SavePlayers(Rider("Alice", "alice@example.org"));
+            Load("Player Selector");
+            EngineLoop.ApplicationFocus(false);
+            float before = Time.time;
+            Commands.Wait(1f);
+            Assert.Equal(before, Time.time);
+            EngineLoop.ApplicationFocus(true);
+            Commands.Wait(1f);
+            Assert.True(Time.time > before + 0.9f);
+        }
+
+        [Fact]
         public void TabSelectorShowsOnePanelAndStylesItsButton()
         {
             Fresh();

@@ -170,6 +170,15 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
+        /// <summary>Sends OnApplicationFocus or OnApplicationPause to every active behaviour, as Unity
+        /// does when the program gains or loses focus, or goes to and comes back from the background.</summary>
+        public static void ApplicationFocus(bool hasFocus) => Broadcast("OnApplicationFocus", hasFocus);
+        public static void ApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
+        static void Broadcast(string message, bool value)
+        {
+            foreach (MonoBehaviour b in behaviours.ToList()) if (b != null && b.isActiveAndEnabled) Call(b, message, value);
+        }
+
         /// <summary>Runs one frame of deltaTime seconds (before Time.timeScale).</summary>
         public static void Step(float deltaTime)
         {
