@@ -22,17 +22,7 @@ namespace Tests
             SavePlayers(alice);
             Load("Player Selector");
             PlayersDataManager.Instance.SetCurrentPlayer(alice);
-            if (trainer)
-            {
-                var ble = new GameObject("BluetoothDataManager").AddComponent<BluetoothDataManager>();
-                Commands.Wait(0.5f);
-                ble.ScanDevices();
-                Commands.Wait(1.5f);
-                ble.StopScan();
-                ble.OnDeviceButtonClick(ble.GetAllDevices().Single(d => d.DeviceName == BLE.TrainerName).DeviceId);
-                Commands.Wait(4f);
-                Assert.True(ble.hasERGService());
-            }
+            if (trainer) Pair();
             Load("Admin");
             Assert.Equal("Admin", Scene);
         }

@@ -31,13 +31,7 @@ namespace Tests
             SavePlayers(Rider("Alice", email, token ?? server.SignUp("Alice", email)));
             Load("Player Selector");
             if (!demo) PlayersDataManager.Instance.SetCurrentPlayer(PlayersDataManager.Instance.players[0]);
-            var ble = new GameObject("BluetoothDataManager").AddComponent<BluetoothDataManager>();
-            Commands.Wait(0.5f);
-            ble.ScanDevices();
-            Commands.Wait(1.5f);
-            ble.StopScan();
-            foreach (BluetoothDevice device in ble.GetAllDevices().ToList()) ble.ConnectDevice(device);
-            Commands.Wait(4f);
+            Pair(strap: true);
             Assert.Equal(2, BLE.ConnectedAddresses.Count);
             Load("Session Selector");
             return email;

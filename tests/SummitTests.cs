@@ -22,8 +22,8 @@ namespace Tests
         static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
         static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
 
-        /// <summary>A signed-in current rider, the simulated trainer connected by driving
-        /// BluetoothDataManager as BLE Management does, and Navigation set as SummitSelector sets it.</summary>
+        /// <summary>A signed-in current rider, the simulated trainer paired in BLE Management, and
+        /// Navigation set as SummitSelector sets it.</summary>
         static string Setup(ServerFixture server, string gpx = Climb)
         {
             Fresh(server);
@@ -31,13 +31,7 @@ namespace Tests
             SavePlayers(Rider("Alice", "alice@example.org", token));
             Load("Player Selector");
             PlayersDataManager.Instance.SetCurrentPlayer(PlayersDataManager.Instance.players[0]);
-            var ble = new GameObject("BluetoothDataManager").AddComponent<BluetoothDataManager>();
-            Commands.Wait(0.5f);
-            ble.ScanDevices();
-            Commands.Wait(2f);
-            ble.StopScan();
-            ble.ConnectDevice(ble.GetAllDevices().First(d => d.DeviceName == BluetoothLEHardwareInterface.TrainerName));
-            Commands.Wait(5f);
+            Pair();
             Navigation.Instance.sessionType = Navigation.SessionType.SUMMIT;
             Navigation.Instance.summitGpxName = gpx;
             Navigation.Instance.sessionName = gpx.Replace('_', ' ');

@@ -73,6 +73,18 @@ namespace Tests
             Assert.True(output == null || output.Count == 0 || command == "screen", string.Join("\n", output ?? new List<string>()));
         }
 
+        /// <summary>Pairs the simulated trainer, and the strap if asked, in BLE Management as a rider does.</summary>
+        public static void Pair(bool strap = false)
+        {
+            Load("BLE Management");
+            Commands.Wait(3f);
+            Run("click Canvas/Devices/DeviceButton(Clone)");
+            Commands.Wait(5f);
+            if (!strap) return;
+            Run("click Canvas/Devices/DeviceButton(Clone)#2");
+            Commands.Wait(5f);
+        }
+
         public static string Text(string path) => Screen().FirstOrDefault(l => l.StartsWith("text " + path + ": "))?.Substring(path.Length + 7);
 
         public static void SavePlayers(params Player[] players) =>
