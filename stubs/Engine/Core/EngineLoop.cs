@@ -58,7 +58,13 @@ namespace UnityEngine
             }
         }
 
-        static int Order(MonoBehaviour b) => b.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(MonoBehaviour b)
+        {
+            Type t = b.GetType();
+            if (!orders.TryGetValue(t, out int order)) orders[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         internal static MethodInfo FindMethod(Type type, string name)
         {
