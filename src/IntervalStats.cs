@@ -13,14 +13,14 @@ public class IntervalStats
 
     public IntervalStats(List<IntervalComputedData> intervals, float currentFTP){
         Debug.Log($"SSt - Création de SessionStats. Nbr d'intervals : {intervals?.Count}");
-        if (intervals != null){
+        if (intervals != null && intervals.Count > 0){
             // CALCULS DES SCORES 
             ComputeScoresFromIntervals(intervals);
             // CALCUL DES FTP ESTIMES PAR INTERVALS
             EstimateFTPFromIntervals(currentFTP, intervals);
             
         } else {
-            // No interval list yields a full score of 1 with both threshold fields left at 0.
+            // No interval list, or an empty one, yields a full score of 1 with both threshold fields left at 0.
             Score = 1f;
         }
     }
@@ -71,7 +71,7 @@ public class IntervalStats
 
         }
 
-        // An empty list, or one whose durations sum to 0, makes this 0 / 0 and the score NaN.
+        // A list whose durations sum to 0 makes this 0 / 0 and the score NaN.
         float weightedScore = scoreCumulDividende / scoreCumulDiviseur;
         // Assigner le score final de la session
         Score = weightedScore;

@@ -310,11 +310,12 @@ public class SessionManager : MonoBehaviour
 
     void ContinueFreeriding()
     {
-        sessionLifeCycle.ContinueFreeriding();
-
         // Each call builds another set of zone buttons under freerideZonesContent, and earlier
         // buttons are not removed.
         InitFreeride();
+
+        // This must run after InitFreeride, which sets the status back to Initialisee.
+        sessionLifeCycle.ContinueFreeriding();
 
     }
 
@@ -359,13 +360,13 @@ public class SessionManager : MonoBehaviour
         {
             case SessionStatus.EnCours:
 
-                if(navigationManager.sessionType != Navigation.SessionType.FTP)
+                if(navigationManager.sessionType != Navigation.SessionType.FTP || isFreeride)
                 {
                     break;
                 }
 
                 // The phase timer only advances while the status is EnCours and the type is
-                // FTP, so pausing or free-riding freezes the workout timers.
+                // FTP, outside free ride, so pausing or free-riding freezes the workout timers.
                 currentPhaseTime += Time.deltaTime;
 
                 UpdateCurrentPhase();

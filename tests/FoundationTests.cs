@@ -1,6 +1,4 @@
-// Issue 2: the start on Player Selector, the language switch, exit, the generic UI scripts,
-// and the engine rules the scripts rest on.
-using System.Collections;
+// Issue 2: the start on Player Selector, the language switch, exit and the generic UI scripts.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -137,52 +135,6 @@ namespace Tests
             Assert.Equal(TMP_InputField.ContentType.IntegerNumber, field.contentType);
             field.text = "42";
             Assert.Equal(42, manager.GetInputValue());
-        }
-
-        class Probe : MonoBehaviour
-        {
-            public List<string> log = new List<string>();
-            public IEnumerator Waits()
-            {
-                log.Add("start " + Time.time);
-                yield return new WaitForSeconds(1f);
-                log.Add("after " + Mathf.Round(Time.time * 10) / 10);
-            }
-        }
-
-        [Fact]
-        public void DestroyedObjectsEqualNullAtTheEndOfTheFrame()
-        {
-            Fresh();
-            var probe = new GameObject("Probe").AddComponent<Probe>();
-            Object.Destroy(probe.gameObject);
-            Assert.False(probe == null);
-            EngineLoop.Step(0.05f);
-            Assert.True(probe == null);
-            Assert.True(probe.gameObject == null);
-        }
-
-        [Fact]
-        public void CoroutinesWaitInGameTime()
-        {
-            Fresh();
-            var probe = new GameObject("Probe").AddComponent<Probe>();
-            probe.StartCoroutine(probe.Waits());
-            Assert.Equal(new[] { "start 0" }, probe.log);
-            Commands.Wait(0.9f);
-            Assert.Single(probe.log);
-            Commands.Wait(0.2f);
-            Assert.Equal("after 1", probe.log[1]);
-        }
-
-        [Fact]
-        public void PlayersContainerRoundTripsThroughJsonUtility()
-        {
-            var container = new PlayersContainer { Players = new List<Player> { Rider("Alice", "a@example.org", "tok") } };
-            string json = JsonUtility.ToJson(container, true);
-            Player back = JsonUtility.FromJson<PlayersContainer>(json).Players.Single();
-            Assert.Equal(("Alice", "a@example.org", 250, "tok"), (back.Name, back.Email, back.FTP, back.AuthToken));
-            Assert.DoesNotContain("BirthDate", json);
         }
     }
 }

@@ -127,6 +127,10 @@ namespace Tests
                 Assert.Matches(@"^\d+(\.\d)? (km/h|W|BPM)$", Text(Stats + row));
             Assert.InRange(int.Parse(Text(Stats + "Score/Measure")), 50, 100);
             Assert.Contains("button Canvas/Menu/AfterTraining/ContinueFreeRideButton", Screen());
+            // Continuing a finished workout rides on freely: the workout does not end it again.
+            Run("click Canvas/Menu/AfterTraining/ContinueFreeRideButton");
+            Commands.Wait(3);
+            Assert.DoesNotContain("button Canvas/Menu/AfterTraining/ContinueFreeRideButton", Screen());
         }
 
         [Fact]
@@ -166,6 +170,9 @@ namespace Tests
             Assert.Equal("125 W", Text("Canvas/LeftPanel/FreeRide/Zones/ZoneButton(Clone)/Power"));
             Run("click Canvas/LeftPanel/FreeRide/Zones/ZoneButton(Clone)#4");
             Assert.Equal(242, BLE.SimulatedTargetPower);
+            string continued = Text("Canvas/TopBar/Timer");
+            Commands.Wait(3);
+            Assert.NotEqual(continued, Text("Canvas/TopBar/Timer"));
         }
 
         [Fact]
@@ -183,6 +190,12 @@ namespace Tests
             Assert.Equal(500, BLE.SimulatedTargetPower);
             Run("click Canvas/ManualTarget/Down");
             Assert.Equal(("495", 495), (Text("Canvas/ManualTarget/Value"), BLE.SimulatedTargetPower));
+            Commands.Wait(20);
+            Run("click Canvas/MenuButton");
+            Run("click Canvas/Menu/DuringTraining/PauseButton");
+            Run("click Canvas/Menu/DuringTraining/StopButton");
+            Summary();
+            Assert.Equal("100", Text(Stats + "Score/Measure"));
         }
 
         [Fact]
