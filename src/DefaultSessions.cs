@@ -155,7 +155,7 @@ public class DefaultSessions
                 var session98 = new Session
                 {
                     name = "Test FTP",
-                    duration = 3360, // En secondes
+                    duration = 3060, // En secondes
                     phases = new Phase[]
                     {
                         new Phase

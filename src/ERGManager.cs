@@ -62,7 +62,6 @@ public class ERGManager
     public void OverrideTargetPower(int targetPower)
     {
         this.targetPower = targetPower;
-        OnTargetPowerChanged?.Invoke(targetPower);
         SendTargetPowerToHT();
     }
 

@@ -71,8 +71,8 @@ public class IntervalStats
 
         }
 
-        // A list whose durations sum to 0 makes this 0 / 0 and the score NaN.
-        float weightedScore = scoreCumulDividende / scoreCumulDiviseur;
+        // A list whose durations sum to 0 scores 1, as no list does.
+        float weightedScore = scoreCumulDiviseur > 0 ? scoreCumulDividende / scoreCumulDiviseur : 1f;
         // Assigner le score final de la session
         Score = weightedScore;
 

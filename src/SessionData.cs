@@ -175,6 +175,10 @@ public class SessionData
         {
             maxIntervalPower = power;
         }
+        if (countIntervalPowerLogs == 1 || power < minIntervalPower)
+        {
+            minIntervalPower = power;
+        }
         Debug.Log($"SDa - UpdateIntervalPowerStats : totalIntervalPower = {totalIntervalPower}, countIntervalPowerLogs = {countIntervalPowerLogs}, averageIntervalPower = {averageIntervalPower}, maxIntervalPower = {maxIntervalPower}");
     }
 
@@ -395,8 +399,8 @@ public class SessionData
             if (countSpeedLogs > 0)
             {
                 // store in m/s (Encode will convert to FIT units)
-                float avgMs = averageSpeed > 20f ? (averageSpeed / 3.6f) : averageSpeed; // if avgSpeed seems in kmh convert
-                float maxMs = maxSpeed > 20f ? (maxSpeed / 3.6f) : maxSpeed;
+                float avgMs = averageSpeed / 3.6f; // the speed stats are in km/h
+                float maxMs = maxSpeed / 3.6f;
                 sessionMsg.SetAvgSpeed(avgMs);
                 sessionMsg.SetMaxSpeed(maxMs);
             }

@@ -127,9 +127,8 @@ public class SessionLifeCycle : MonoBehaviour
             case SessionStatus.EnPause:
                 // Optionnel: Logique à l'état en pause
                 break;
-            // After stop, the clock keeps running unless a final ascent time has been recorded.
-            // That means totalSessionTime, and the duration later uploaded, includes the time
-            // spent on the end screen.
+            // After stop, the timer shows the session time at the stop unless a final ascent time
+            // has been recorded; the time spent on the end screen is not counted.
             case SessionStatus.Terminee:
                 // Si pour summit le chronométrage associé a un strava segment est enregistré, l'afficher
                 if (hasFinalAscentTime)
@@ -138,8 +137,6 @@ public class SessionLifeCycle : MonoBehaviour
                     // This break leaves the whole switch, so the timer freezes on the ascent time.
                     break; // Stoppe le timer et garde le dernier affichage de performance
                 }
-                // Continuer le timer si la session est terminée
-                totalSessionTime += Time.deltaTime;
                 UpdateSessionTimer();
                 break;
             default:
@@ -435,7 +432,8 @@ public class SessionLifeCycle : MonoBehaviour
 
         sessionTimer.text = FormatDuration(finalAscentSeconds);
 
-        // Mettre à jour l'UI immédiatement
+        // Mettre à jour l'UI immédiatement, la session étant terminée
+        sessionStatus = SessionStatus.Terminee;
         UpdatePlayButtonDisplay();
         UpdateDisplayMenusItems();
         EndSession();
@@ -633,6 +631,7 @@ public class SessionLifeCycle : MonoBehaviour
                 if(ignoreStrava != null)
                 {
                     step1Strava?.SetActive(true);
+                    ignoreStrava.onClick.RemoveListener(BackToMenuStravaOK);
                     ignoreStrava.onClick.AddListener(BackToMenuStravaOK);
                 }
                 else
@@ -653,8 +652,8 @@ public class SessionLifeCycle : MonoBehaviour
                 else
                 {
                     step1Strava.SetActive(true);
-                    // Listeners add up, so clicking ignore after several checks calls
-                    // BackToMenuStravaOK once per registration.
+                    // Registered once, however many checks ran before ignore is clicked.
+                    ignoreStrava.onClick.RemoveListener(BackToMenuStravaOK);
                     ignoreStrava.onClick.AddListener(BackToMenuStravaOK);
                 }
             }

@@ -566,8 +566,11 @@ public class SessionManager : MonoBehaviour
             {
                 // A phase without intervals keeps the resistance of the last interval seen, since
                 // currentInterval is not reassigned here. If the very first phase has no
-                // intervals, currentInterval has not been set yet.
-                ERGManager.UpdateResistance(currentInterval.resistance);
+                // intervals, currentInterval has not been set yet and the resistance stays as is.
+                if (currentInterval != null)
+                {
+                    ERGManager.UpdateResistance(currentInterval.resistance);
+                }
             }
         }
         else
@@ -629,6 +632,11 @@ public class SessionManager : MonoBehaviour
 
     void ComputeFinishedInterval()
     {
+        // A phase without intervals has no interval of its own to record.
+        if (!currentPhaseHasIntervals)
+        {
+            return;
+        }
         // ✅ Utilisez le sessionDataComput pour ajouter l'intervalle terminé
         sessionLifeCycle.sessionData.AddFinishedInterval(currentInterval.duration, ERGManager.GetTargetPower(), userZones);
     }

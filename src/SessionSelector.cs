@@ -419,6 +419,8 @@ public class SessionSelector : MonoBehaviour
         {
             navigationManager.isOffline = false;
             navigationManager.sessionType = Navigation.SessionType.FTP;
+            // The details of an earlier choice are dropped until this session's own arrive.
+            navigationManager.sessionDetails = null;
             // Récupérer le détail de la session depuis l'API
             StartCoroutine(FetchSessionDetail(value));
         }
@@ -584,7 +586,8 @@ public class SessionSelector : MonoBehaviour
                         yield break;
                     }
 
-                    if (sessionResponse.success && sessionResponse.data != null)
+                    // A reply for a session that is no longer the chosen one is dropped.
+                    if (sessionResponse.success && sessionResponse.data != null && !navigationManager.isOffline && navigationManager.sessionId == sessionId)
                     {
                         // Convertir les données API en format de session utilisable
                         Session session = ConvertApiSessionToGameSession(sessionResponse.data);

@@ -26,7 +26,7 @@ public class SessionStats
 
     /// <summary>
     /// Rebuilds the summary from raw logs, then scores and estimates FTP from intervals; with no
-    /// interval list, Score is 1 and the FTP fields stay 0.
+    /// interval list, or an empty one, Score is 1 and the FTP fields stay 0.
     /// </summary>
     public SessionStats(DateTime startTime, List<SessionDataLog> logs, int totalSessionDuration, float totalDistance, List<IntervalComputedData> intervals, float currentFTP)
     {
@@ -163,8 +163,8 @@ public class SessionStats
         }
 
         // Example: score 0.8 over 300 s at zone 3 (450) and score 1 over 600 s at zone 1 (300)
-        // give (360 + 300) / 750 = 0.88. An empty list gives 0 / 0, which is NaN.
-        float score = scoreCumulDividende / scoreCumulDiviseur;
+        // give (360 + 300) / 750 = 0.88. Durations that sum to 0 score 1, as no list does.
+        float score = scoreCumulDiviseur > 0 ? scoreCumulDividende / scoreCumulDiviseur : 1f;
         Score = score;
         Debug.Log($"SSt - Score = {Score}, & en % : {(Score * 100)}. Dont : scoreCumulDividende = {scoreCumulDividende} & scoreCumulDiviseur = {scoreCumulDiviseur}");
     }

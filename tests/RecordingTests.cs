@@ -115,6 +115,7 @@ namespace Tests
             SessionData data = Data;
             float Shown(string row) => float.Parse(Text(Stats + row).Split(' ')[0], CultureInfo.CurrentCulture);
             var summary = new[] { "Power/Avg", "Power/Max", "BPM/Avg", "BPM/Max", "Speed/Avg", "Speed/Max", "Score/Measure" }.Select(Shown).ToList();
+            Commands.Wait(30); // time on the end screen is not ridden time
             BackToMenu();
             Run("click " + Step + "IgnoreButton");
             Ride ride = server.State.Rides().Last();
@@ -122,7 +123,7 @@ namespace Tests
             Assert.Equal(("2", "FTP Workout: Sprints courts", "FTP"), (ride.Fields["sessionId"], ride.Fields["sessionName"], ride.Fields["sessionType"]));
             Assert.Equal(summary, new[] { "avgPower", "maxPower", "avgBPM", "maxBPM", "avgSpeed", "maxSpeed", "executionScore" }.Select(Field));
             Assert.Equal((data.Stats.HighestEstimatedFTP, data.Stats.AverageEstimatedFTP), ((int)Field("maxEstimatedFTP"), (int)Field("avgEstimatedFTP")));
-            Assert.InRange(Field("duration"), 500, 510);
+            Assert.InRange(Field("duration"), 500, 501);
 
             Assert.Equal(Path.GetFileName(FitFile), ride.FitFileName);
             Assert.Equal(File.ReadAllBytes(FitFile), ride.Fit);
@@ -172,12 +173,12 @@ namespace Tests
             IntervalComputedData first = data.AddFinishedInterval(3, 200, zones);
             data.AddData(new SessionDataLog(3, 400));
             IntervalComputedData second = data.AddFinishedInterval(1, 400, zones);
-            Assert.Equal((200f, 300f, 400f, 400f), (first.AvgPower, first.MaxPower, second.AvgPower, second.MaxPower));
+            Assert.Equal((200f, 300f, 100f, 400f, 400f, 400f), (first.AvgPower, first.MaxPower, first.MinPower, second.AvgPower, second.MaxPower, second.MinPower));
             Assert.Equal((250f, 400f), (data.AveragePower, data.MaxPower));
         }
 
         [Theory]
-        [InlineData("0 2", "36 36", "0 2000", 0)]          // 10 m/s over 2 s
+        [InlineData("0 2", "18 18", "0 1000", 0)]          // 5 m/s over 2 s
         [InlineData("0 5 3", "36 36 36", "0 5000 5000", 0)] // a timestamp going back adds nothing
         [InlineData("0 1 3", "36 - 36", "0 - 2000", 0)]    // a record without speed restarts the gap
         [InlineData("0 2", "36 36", "0 2000", 1.5f)]       // a distance given at upload wins over the records'
@@ -188,7 +189,9 @@ namespace Tests
             var fit = Finalize(data, km);
             var distances = fit.Where(m => m.Global == RecordNum).Select(m => m.Fields.TryGetValue(5, out long v) ? v.ToString() : "-");
             Assert.Equal(cm, string.Join(" ", distances));
-            Assert.Equal(km > 0 ? km * 100000 : long.Parse(cm.Split(' ')[^1]), fit.Single(m => m.Global == SessionNum).Fields[9]);
+            Dictionary<int, long> session = fit.Single(m => m.Global == SessionNum).Fields;
+            Assert.Equal(km > 0 ? km * 100000 : long.Parse(cm.Split(' ')[^1]), session[9]);
+            Assert.Equal((long)Math.Round(kmh.Max().Value / 3.6 * 1000), session[15]);
         }
 
         [Theory]

@@ -134,6 +134,48 @@ namespace Tests
         }
 
         [Fact]
+        public void ChoosingACatalogueWorkoutDropsTheDetailsOfTheWorkoutChosenBefore()
+        {
+            Start();
+            Run("click Canvas/Menu/OfflineButton");
+            Run($"click {Offline}#3");
+            Environment.SetEnvironmentVariable("WEB_SERVER_URL", "http://127.0.0.1:9");
+            Run("click Canvas/Offline/BackButton");
+            Run("click Canvas/Menu/WorkoutsButton");
+            Run($"click {Tabs}AnaerobieSessions{Card}#2");
+            Commands.Settle();
+            Assert.Equal(2, Navigation.Instance.sessionId);
+            Assert.Null(Navigation.Instance.sessionDetails);
+        }
+
+        [Fact]
+        public void PhasesWithoutIntervalsKeepTheWorkoutAndRecordNoIntervalOfTheirOwn()
+        {
+            Start();
+            Phase Steady(string title, params Interval[] intervals) => new Phase { title = title, duration = 10, intervals = intervals };
+            Navigation.Instance.sessionType = Navigation.SessionType.FTP;
+            Navigation.Instance.sessionDetails = JsonUtility.ToJson(new Session { name = "Paliers", duration = 30, phases = new[]
+            {
+                Steady("Libre"), Steady("Seuil", new Interval { title = "Seuil", duration = 10, resistance = 1f }), Steady("Retour"),
+            } });
+            Load("Endless Session Purple");
+            Assert.Equal("Paliers", Text("Canvas/LeftPanel/SessionName"));
+            Run("click Canvas/StartItem/StartButton");
+            Commands.Wait(35);
+            Summary();
+            Assert.Empty(EngineLoop.Exceptions);
+            Assert.Contains("Nbr d'intervals : 1\n", File.ReadAllText(Path.Combine(DataDir, "Player.log")));
+
+            // Details that don't read as a session give a free ride, whose frames don't look for phases.
+            Navigation.Instance.sessionDetails = "{";
+            Load("Endless Session Purple");
+            Run("click Canvas/StartItem/StartButton");
+            Commands.Wait(5);
+            Assert.Equal("Freeride", Text("Canvas/LeftPanel/SessionName"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void BuiltInWorkoutButtonsPauseStopThenContinueInFreeRide()
         {
             Start();
@@ -272,6 +314,7 @@ namespace Tests
             Assert.Equal((106, 117), (stats.AverageEstimatedFTP, stats.HighestEstimatedFTP));
             Assert.Equal((0, 0), (new IntervalStats(intervals, 200f).AverageEstimatedFTP, new IntervalStats(intervals, 200f).HighestEstimatedFTP));
             Assert.Equal(1f, new IntervalStats(null, 200f).Score);
+            Assert.Equal(1f, new SessionStats(DateTime.UtcNow, new List<SessionDataLog>(), 0, 0, new List<IntervalComputedData>(), 200f).Score);
         }
 
         [Theory]
