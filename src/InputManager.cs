@@ -12,7 +12,8 @@ public class InputManager : MonoBehaviour
 
     public int GetInputValue()
     {
-        // Throws on empty text, a lone minus sign, or values beyond the int range.
-        return int.Parse(inputField.text);
+        // Empty text, a lone minus sign, or a value beyond the int range gives 0.
+        int.TryParse(inputField.text, out int value);
+        return value;
     }
 }

@@ -164,7 +164,7 @@ public class Navigation : MonoBehaviour
     {
         // Any non-success result, including a timeout after 5 s or an HTTP error status, counts as
         // offline.
-        UnityWebRequest request = new UnityWebRequest("https://www.google.com");
+        using UnityWebRequest request = new UnityWebRequest("https://www.google.com");
         request.method = "HEAD";
         request.timeout = 5;
 

@@ -80,8 +80,7 @@ public class PlayerAuthentification : MonoBehaviour
     /// </summary>
     private void LogIn()
     {
-        // Only an empty e-mail clears this flag; an empty password is marked red but Login still
-        // runs.
+        // An empty e-mail or password clears this flag, so Login runs only with both filled in.
         bool allFieldsValid = true;
 
         // Réinitialiser les erreurs
@@ -105,7 +104,11 @@ public class PlayerAuthentification : MonoBehaviour
             {
                 errorText.text = "Le mot de passe est requis";
             }
+            allFieldsValid = false;
         }
+
+        // ResetInputs hid the error text; it is shown again when a field is missing.
+        errorText.gameObject.SetActive(!allFieldsValid);
 
         // Si tout est valide
         if (allFieldsValid)

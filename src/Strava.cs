@@ -52,7 +52,7 @@ public class Strava : MonoBehaviour
 
     IEnumerator RequestStravaAuthUrl()
     {
-        UnityWebRequest www = UnityWebRequest.Get($"{backendUrl}/api/strava");
+        using UnityWebRequest www = UnityWebRequest.Get($"{backendUrl}/api/strava");
         www.SetRequestHeader("Authorization", "Bearer " + authToken);
 
         yield return www.SendWebRequest();
@@ -78,7 +78,7 @@ public class Strava : MonoBehaviour
 
     public IEnumerator CheckStravaStatus(System.Action<bool> onResult = null)
     {
-		UnityWebRequest www = UnityWebRequest.Get($"{backendUrl}/api/strava/status");
+		using UnityWebRequest www = UnityWebRequest.Get($"{backendUrl}/api/strava/status");
         www.SetRequestHeader("Authorization", "Bearer " + authToken);
 
         yield return www.SendWebRequest();

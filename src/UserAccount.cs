@@ -67,9 +67,8 @@ public class UserAccount : MonoBehaviour
         // Utiliser le joueur actuel
         if (PlayersDataManager.Instance != null)
         {
-            // When PlayersDataManager is missing, currentPlayer stays null; PopulateUI copes with
-            // that, but UpdateTextWithLocalized and both confirmations read currentPlayer fields
-            // directly.
+            // When PlayersDataManager is missing, currentPlayer stays null; PopulateUI,
+            // UpdateTextWithLocalized and both confirmations cope with that.
             currentPlayer = PlayersDataManager.Instance.GetCurrentPlayer();
         }
 
@@ -155,7 +154,7 @@ public class UserAccount : MonoBehaviour
     private void RemovePlayerConfirmation()
     {
         // Supprimer le joueur
-        PlayersDataManager.Instance.RemovePlayer(currentPlayer.Email);
+        PlayersDataManager.Instance.RemovePlayer(currentPlayer?.Email);
 
         // Aller vers l'authentification
         navigationManager.GoToScene(0);
@@ -173,7 +172,7 @@ public class UserAccount : MonoBehaviour
     private void DeletePlayerConfirmation()
     {
         // Supprimer le joueur
-        PlayersDataManager.Instance.DeletePlayer(currentPlayer.Email, currentPlayer.AuthToken);
+        PlayersDataManager.Instance.DeletePlayer(currentPlayer?.Email, currentPlayer?.AuthToken);
 
         // Aller vers l'authentification
         navigationManager.GoToScene(0);
@@ -256,12 +255,12 @@ public class UserAccount : MonoBehaviour
         logoutButtonText.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("logout_button");
 
         removePlayerTitle.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_title");
-        removePopupText.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_text_1") + " " + currentPlayer.Name + " " + LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_text_2");
+        removePopupText.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_text_1") + " " + currentPlayer?.Name + " " + LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_text_2");
         removePlayerCancellation.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("cancel_button");
         removePlayerConfirmation.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_remove_popup_confirm");
 
         deletePlayerTitle.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_title");
-        deletePopupText.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_text_1") + " " + currentPlayer.Name + " " + LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_text_2");
+        deletePopupText.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_text_1") + " " + currentPlayer?.Name + " " + LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_text_2");
         deletePlayerCancellation.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("cancel_button");
         deletePlayerConfirmation.GetComponentInChildren<TextMeshProUGUI>().text = LocalizationManager.Instance.GetLocalizedValue("as_delete_popup_confirm");
     }

@@ -125,6 +125,10 @@ namespace Tests
             Run("click Canvas/Players/PlayerButton(Clone)");
             Assert.Equal("Player Login", Scene);
             Assert.Contains("input Canvas/EmailInput: " + email, Screen());
+            Run("type Canvas/EmailInput ");
+            Run("click Canvas/LogIn");
+            Assert.Equal("L'email du joueur est requis", Text("Canvas/ErrorText"));
+            Run("type Canvas/EmailInput " + email);
             Run("type Canvas/PasswordInput wrongpass");
             Run("click Canvas/LogIn");
             Assert.Equal("Email ou mot de passe incorrect", Text("Canvas/ErrorText"));
@@ -191,6 +195,20 @@ namespace Tests
             Run("click Canvas/Logout");
             Assert.Equal("Player Selector", Scene);
             Assert.NotNull(Saved(email));
+        }
+
+        [Fact]
+        public void UserAccountWorksWithoutACurrentPlayer()
+        {
+            Start(Rider("Alice", NewEmail()));
+            Load("User Account");
+            Assert.Equal("-", Text("Canvas/Name"));
+            Run("click Canvas/LanguageButton");
+            Run("click Canvas/LanguagesPopup/English");
+            Assert.Equal("Log out", Text("Canvas/Logout/Text"));
+            Run("click Canvas/Remove");
+            Run("click Canvas/RemovePopup/Confirm");
+            Assert.Equal("Player Selector", Scene);
         }
 
         [Theory]

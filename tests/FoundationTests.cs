@@ -135,6 +135,8 @@ namespace Tests
             Assert.Equal(TMP_InputField.ContentType.IntegerNumber, field.contentType);
             field.text = "42";
             Assert.Equal(42, manager.GetInputValue());
+            field.text = "";
+            Assert.Equal(0, manager.GetInputValue());
         }
     }
 }
