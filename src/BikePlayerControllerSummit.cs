@@ -370,8 +370,8 @@ public class BikePlayerControllerSummit : MonoBehaviour
 
     Vector3 GetRightDirectionOnSpline()
     {
-        // Calculate perpendicular direction to the forward direction
-        return Vector3.Cross(GetForwardDirectionOnSpline(), Vector3.up).normalized;
+        // Calculate perpendicular direction to the forward direction (up × forward points right)
+        return Vector3.Cross(Vector3.up, GetForwardDirectionOnSpline()).normalized;
     }
 
     // Method to reset player position if needed

@@ -75,9 +75,7 @@ public class CyclingPhysics
         float acceleration = netForce / totalWeight;
         float newSpeed = v + acceleration * deltaTime;
 
-        // This assigns the parameter, not the currentSpeed field, so the field keeps its old value
-        // on this path.
-        currentSpeed = newSpeed;
+        this.currentSpeed = newSpeed;
         this.instantComputedSpeedKMH = currentSpeed * 3.6f;
 
         return speedCompliance(newSpeed, power);
@@ -102,9 +100,9 @@ public class CyclingPhysics
             vResult = (vLow + vHigh) / 2f;
 
             // These are power terms (force × speed) compared against watts. 0.18375 equals 0.5 ×
-            // rho × CdA, so drag here ignores wind.
+            // rho × CdA; wind in km/h adds to the air speed as in UpdateSpeedWithInertia.
             float Fr = totalMass * g * Cr * vResult;
-            float Fd = 0.18375f * Mathf.Pow(vResult, 3);
+            float Fd = 0.18375f * Mathf.Pow(vResult + wind / 3.6f, 2) * vResult;
             float rad = Mathf.Atan(grade / 1000f);
             float Fg = totalMass * g * Mathf.Sin(rad) * vResult;
 
@@ -130,12 +128,12 @@ public class CyclingPhysics
     {
         float correctedSpeed = Mathf.Max(newSpeed, 0.0f);
 
-        // While pedalling, speed is returned unclamped, so a negative value from a steep descent
-        // check can pass through.
+        // While pedalling, speed is returned clamped at 0, so too little power on a steep climb
+        // stops the rider instead of rolling back.
         if (power > 0f)
         {
-            Debug.Log($"SSi - Vitesse instantanée: {newSpeed * 3.6f:F1} km/h, power: {power}W ");
-            return newSpeed;
+            Debug.Log($"SSi - Vitesse instantanée: {correctedSpeed * 3.6f:F1} km/h, power: {power}W ");
+            return correctedSpeed;
         }
 
         if (correctedSpeed > MIN_SPEED_MS)

@@ -58,8 +58,8 @@ public class SpeedFromPowerCalculator : MonoBehaviour
 
         float p = Mathf.Max(0f, data.instantPower);
         // lastPower starts at -1, so a first reading of 0 W still passes the 1 W threshold.
-        // Smoothing steps only on accepted readings.
-        if (Mathf.Abs(p - lastPower) < powerDeltaThreshold) return;
+        // A smaller change counts as the last power, so the smoothing still steps toward its speed.
+        if (Mathf.Abs(p - lastPower) < powerDeltaThreshold) p = lastPower;
 
         lastPower = p;
 

@@ -192,6 +192,8 @@ public class SummitSelector : MonoBehaviour
     {
         // Définir le fichier GPX à utiliser
         navigationManager.summitRef = gpxId;
+        // The climb is the session: its id replaces the one a workout picked before left here
+        navigationManager.sessionId = gpxId;
         navigationManager.summitGpxName = gpxFileName;
         navigationManager.sessionName = GetSessionNameWithSpaceInsteadOfUnderscore(gpxFileName);
         navigationManager.sessionType = Navigation.SessionType.SUMMIT;

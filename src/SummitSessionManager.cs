@@ -201,16 +201,16 @@ public class SummitSessionManager : MonoBehaviour
         // Le serveur attend l'identifiant de session (pas le summitRef)
         int sessionId = 0;
 
-        // Priorité: la session courante choisie dans Navigation
+        // Priorité: la session courante choisie dans Navigation (SummitSelector y met l'id du summit)
         if (navigationManager != null && navigationManager.sessionId > 0)
         {
             sessionId = navigationManager.sessionId;
         }
         else
         {
-            // Sinon on utilise la valeur configurée dans ce manager
+            // Sinon le summitRef choisi dans Navigation (Start ne l'a pas encore copié dans ce manager)
             // Selon vos conventions: summitRef == identifiant de session côté serveur
-            sessionId = summitRef;
+            sessionId = navigationManager != null ? navigationManager.summitRef : summitRef;
         }
 
         // Zero passes this check and is sent to the server; only negative values stop here.
@@ -469,9 +469,8 @@ public class SummitSessionManager : MonoBehaviour
             if (player != null)
             {
                 Debug.Log("SSM - LoadGpxTrack: Notification OnRouteReady envoyée au BikePlayerControllerSummit");
-                // Only player is checked, not bikeController. If Start could not find a
-                // BikePlayerControllerSummit, this line throws.
-                bikeController.OnRouteReady();
+                // Without a BikePlayerControllerSummit found in Start there is no one to notify.
+                if (bikeController != null) bikeController.OnRouteReady();
             }
             else
             {
@@ -941,8 +940,8 @@ public class SummitSessionManager : MonoBehaviour
             if (splineIndex >= lastElevationSplineIndex)
             {
                 float dy = yNow - lastElevationY;
-                // Rises of 0.1 m or less are dropped, but the baseline still moves to yNow below.
-                // A slope rising 0.05 m per spline step therefore never adds anything.
+                // Rises of 0.1 m or less are not added yet: the baseline stays, so a slope rising
+                // 0.05 m per spline step adds up until it passes the threshold.
                 if (dy > elevationNoiseThreshold)
                 {
                     elevationGainMeters += dy;
@@ -953,6 +952,7 @@ public class SummitSessionManager : MonoBehaviour
                 {
                     if (logElevationGainVerbose)
                         Debug.Log($"SSM - ElevGain: variation ignorée dy={dy:F3} m (<= seuil {elevationNoiseThreshold}) à idx {splineIndex}");
+                    if (dy > 0f) yNow = lastElevationY; // petite montée : baseline conservée
                 }
             }
             else
@@ -967,7 +967,8 @@ public class SummitSessionManager : MonoBehaviour
                 Debug.Log($"SSM - ElevGain: initialisation baseline à idx={splineIndex}, Y={yNow:F3}");
         }
 
-        // The baseline is updated on every path, including going back and ignored small changes.
+        // The baseline is updated on every path, including going back and descents, except a small
+        // rise, which keeps the old baseline.
         lastElevationSplineIndex = splineIndex;
         lastElevationY = yNow;
     
@@ -1005,6 +1006,8 @@ public class SummitSessionManager : MonoBehaviour
     /// </summary>
     private void UpdateGrade()
     {
+        if (bikeController == null || roadSplineGenerator == null) return;
+
         // Obtenir l'index actuel du spline depuis le contrôleur
         var currentSplineIndex = bikeController.GetCurrentSplineIndex();
         

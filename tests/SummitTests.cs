@@ -1,6 +1,6 @@
 // Issue 7: summit climbs. The jobs through SummitSelector, SummitSessionManager and
 // BikePlayerControllerSummit as the host's scenes join them, then the rules: GPX parsing,
-// GeoUtils, the road spline and the elevation-gain noise threshold.
+// GeoUtils, the road spline, the elevation-gain noise threshold and the ride physics.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -193,7 +193,14 @@ namespace Tests
                 server.State.AddRide(new Ride { AccountId = a.Id, Username = a.Username, Fit = new byte[0],
                     Fields = new Dictionary<string, string> { ["sessionType"] = "SUMMIT", ["sessionId"] = "0", ["ascentTime"] = seconds } });
             }
-            Load("Summit Session");
+            // A workout picked, then the climb from its card: the climb's id is asked, not the workout's.
+            Load("Session Selector");
+            Run("click Canvas/Menu/WorkoutsButton");
+            Run("click Canvas/Workouts/AnaerobieSessions/Content/SessionCard(Clone)#2");
+            Run("click Canvas/Workouts/BackButton");
+            Run("click Canvas/Menu/SummitButton");
+            Run("click Canvas/Summit/Climbs/GpxCard(Clone)");
+            Commands.Settle();
             Assert.Equal("13min 20sec", Text("Canvas/Ascent/PersonalBest/Time"));
             string[] rows = { "First", "Second", "Third", "Label" };
             Assert.Equal(new[] { "1. Bob", "2. Alice", "3. --", null }, rows.Select(r => Text($"Canvas/Ascent/AllTimeBest/{r}/Name")));
@@ -259,11 +266,11 @@ namespace Tests
         }
 
         [Fact]
-        public void ElevationGainIgnoresRisesOfATenthOfAMetreOrLess()
+        public void ElevationGainIgnoresABumpButAddsUpSmallRises()
         {
             using var server = new ServerFixture();
             const double tenMetres = 10 / 111194.93;    // degrees of latitude
-            double[] rises = Enumerable.Repeat(0.05, 10).Concat(Enumerable.Repeat(0.5, 10)).Concat(new[] { 0.0, 0.0 }).ToArray();
+            double[] rises = new[] { 0.05, -0.05 }.Concat(Enumerable.Repeat(0.05, 10)).Concat(Enumerable.Repeat(0.5, 10)).Concat(new[] { 0.0, 0.0 }).ToArray();
             var points = rises.Select((r, i) => Pt(45 + (i + 1) * tenMetres, 6, 800 + rises.Take(i + 1).Sum())).Prepend(Pt(45, 6, 800));
             WithGpx("Noise_Test.gpx", points, () =>
             {
@@ -271,10 +278,25 @@ namespace Tests
                 Load("Summit Session");
                 Run("click Canvas/StartItem/Start");
                 RideToTheEnd();
-                Assert.Equal(5.5f, Find<RoadSplineGenerator>().GetSplinePoint(42).y, 3);
-                Assert.Equal(5f, Find<SummitSessionManager>().GetElevationGainMeters(), 3);
-                Assert.Equal("5.00 m+", Text(Summary + "Denivelé/Measure"));
+                Assert.Equal(5.5f, Find<RoadSplineGenerator>().GetSplinePoint(44).y, 3);
+                Assert.Equal(5.5f, Find<SummitSessionManager>().GetElevationGainMeters(), 3);
+                Assert.Equal("5.50 m+", Text(Summary + "Denivelé/Measure"));
             });
+        }
+
+        // ---- ride physics ----
+
+        [Fact]
+        public void TooLittlePowerOnASteepClimbStopsTheRiderWithoutRollingBack()
+        {
+            Assert.Equal(0f, new CyclingPhysics(70).UpdateSpeedWithInertia(1f, 20f, 1f, 150));
+        }
+
+        [Fact]
+        public void AHeadwindSlowsTheComputedSpeed()
+        {
+            var physics = new CyclingPhysics(70);
+            Assert.True(physics.ComputeSpeed(200, 0, 20) < physics.ComputeSpeed(200) - 1);
         }
     }
 }
