@@ -340,6 +340,8 @@ namespace Tests
             float flat = physics.ComputeSpeed(200);
             Assert.InRange(flat * 3.6f, 34.3f, 34.7f);
             Assert.True(physics.ComputeSpeed(200, 50) < flat - 1);
+            Assert.True(physics.ComputeSpeed(200, 0, 20) < flat - 1);                   // a headwind
+            Assert.Equal(0f, physics.UpdateSpeedWithInertia(1f, 20f, 1f, 150));        // too little power uphill: no rolling back
             float v = 0;
             for (int i = 0; i < 6000; i++) v = physics.UpdateSpeedWithInertia(v, 200, 0.05f);
             Assert.Equal(flat, v, 1);

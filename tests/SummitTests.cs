@@ -1,6 +1,6 @@
 // Issue 7: summit climbs. The jobs through SummitSelector, SummitSessionManager and
 // BikePlayerControllerSummit as the host's scenes join them, then the rules: GPX parsing,
-// GeoUtils, the road spline, the elevation-gain noise threshold and the ride physics.
+// GeoUtils, the road spline and the elevation-gain noise threshold.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -282,21 +282,6 @@ namespace Tests
                 Assert.Equal(5.5f, Find<SummitSessionManager>().GetElevationGainMeters(), 3);
                 Assert.Equal("5.50 m+", Text(Summary + "Denivelé/Measure"));
             });
-        }
-
-        // ---- ride physics ----
-
-        [Fact]
-        public void TooLittlePowerOnASteepClimbStopsTheRiderWithoutRollingBack()
-        {
-            Assert.Equal(0f, new CyclingPhysics(70).UpdateSpeedWithInertia(1f, 20f, 1f, 150));
-        }
-
-        [Fact]
-        public void AHeadwindSlowsTheComputedSpeed()
-        {
-            var physics = new CyclingPhysics(70);
-            Assert.True(physics.ComputeSpeed(200, 0, 20) < physics.ComputeSpeed(200) - 1);
         }
     }
 }
