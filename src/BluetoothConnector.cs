@@ -132,7 +132,7 @@ public class BluetoothConnector
             // Exemple : Cycling Power pour Zwift
             if (serviceUUID == "Cycling Power" || serviceUUID == "1818")
             {
-                if (characteristicUUID == CYCLING_POWER_ERG_MEASUREMENT)
+                if (characteristicUUID == CYCLING_POWER_ERG_MEASUREMENT && THIS_DEVICE_ERG_SERVICE == null)
                 {
                     Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Zwift' : {CYCLING_POWER_ERG_SERVICE} & {CYCLING_POWER_ERG_MEASUREMENT}");
                     THIS_DEVICE_ERG_SERVICE = CYCLING_POWER_ERG_SERVICE;
@@ -145,9 +145,9 @@ public class BluetoothConnector
             {
                 if (characteristicUUID == FITNESS_MACHINE_ERG_MEASUREMENT)
                 {
-                    // A Cycling Power control point found earlier takes priority; the Fitness
-                    // Machine control point is used only when no ERG target is set yet.
-                    if (THIS_DEVICE_ERG_SERVICE == null)
+                    // The commands sent are Fitness Machine opcodes, so this control point takes
+                    // priority; a Cycling Power control point is used only when the device has none.
+                    if (THIS_DEVICE_ERG_SERVICE != FITNESS_MACHINE_ERG_SERVICE)
                     {
                         Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Decat' : {FITNESS_MACHINE_ERG_SERVICE} & {FITNESS_MACHINE_ERG_MEASUREMENT}");
                         THIS_DEVICE_ERG_SERVICE = FITNESS_MACHINE_ERG_SERVICE;
@@ -568,7 +568,8 @@ public class BluetoothConnector
                 service.Value = DecodeCadenceFromCSC(data);
                 dataManager.UpdateInstantCadence(service.Value);
                 // Estimation plus stable de la vitesse à partir de la cadence
-                float instantSpeed = EstimateSpeedFromCadence(service.Value);
+                // A speed-only sensor sends no crank data; its speed then comes from the wheel.
+                float instantSpeed = (data[0] & 0x02) != 0 ? EstimateSpeedFromCadence(service.Value) : DecodeSpeedFromCSC(data);
                 dataManager.UpdateInstantSpeed(instantSpeed);
             }
         );

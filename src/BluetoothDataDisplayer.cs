@@ -89,6 +89,11 @@ public class BluetoothDataDisplayer : MonoBehaviour
             powerText.text = bluetoothDataManager.instantPower.ToString();
         }
 
+        if (speedText != null)
+        {
+            speedText.text = bluetoothDataManager.instantSpeed.ToString("F0");
+        }
+
         if (cadenceText != null)
         {
             cadenceText.text = bluetoothDataManager.instantCadence.ToString("F0");

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
-public class BluetoothDevice
+public class BluetoothDevice : ISerializationCallbackReceiver
 {
-    public string DeviceId { get; set; } 
-    public string DeviceName { get; set; }
+    public string DeviceId;
+    public string DeviceName;
     [SerializeField] private DeviceConnectionState connectionState;
     public DeviceConnectionState ConnectionState
     {

@@ -400,8 +400,9 @@ public class BluetoothScanner : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops any running scan and shuts Bluetooth down only if this screen initialized it. It then
-    /// detaches from the manager's events.
+    /// Stops any running scan and shuts Bluetooth down only if this screen initialized it and no
+    /// device stays connected for the next scenes; the manager then no longer reports it active. It
+    /// then detaches from the manager's events.
     /// </summary>
     private void OnDestroy()
     {
@@ -414,8 +415,9 @@ public class BluetoothScanner : MonoBehaviour
         }
 
         // On désinitialise le Bluetooth
-        if (isInitialized)
+        if (isInitialized && bluetoothDataManager.GetConnectedDevicesCount() == 0)
         {
+            bluetoothDataManager.isBluetoothActivated = false;
             BluetoothLEHardwareInterface.DeInitialize(() =>
             {
                 Debug.Log("Bluetooth déinitialisé");

@@ -1,7 +1,8 @@
 // Stand-in for the BluetoothLEHardwareInterface BLE plug-in (a device): a scan finds a simulated smart
-// trainer (Cycling Power 1818/2A63, Fitness Machine 1826/2AD9, Speed and Cadence 1816/2A5B) and a heart-rate
-// strap (180D/2A37). A hidden driver object runs the rider in game time; every callback comes from its Update,
-// on a later frame. Control-point writes are obeyed: 0x00 control, 0x05 ERG target, 0x11 simulation (grade).
+// trainer (Cycling Power 1818/2A63 with its control point 2A66, Fitness Machine 1826/2AD9, Speed and Cadence
+// 1816/2A5B) and a heart-rate strap (180D/2A37). A hidden driver object runs the rider in game time; every
+// callback comes from its Update, on a later frame. Fitness Machine control-point writes are obeyed: 0x00
+// control, 0x05 ERG target, 0x11 simulation (grade). De-initializing drops every link.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,11 +55,13 @@ public static class BluetoothLEHardwareInterface
         Later(0.1, () => { Initialized = true; action?.Invoke(); });
     }
 
-    // Stops the scan; links already made stay up, as the rider goes on riding in the next scenes.
+    // Stops the scan and drops every link, as the real plug-in does; no disconnect callback comes.
     public static void DeInitialize(Action action)
     {
         Use();
         scanning = false;
+        foreach (Peripheral p in peripherals) { p.Connected = p.HasControl = false; p.OnDisconnect = null; }
+        subscriptions.Clear();
         Later(0.1, () => { Initialized = false; action?.Invoke(); });
     }
 
@@ -119,6 +122,8 @@ public static class BluetoothLEHardwareInterface
     {
         Use();
         Peripheral p = Offering(name, service, characteristic);
+        // Only the Fitness Machine control point answers: the Cycling Power one (2A66) refuses a write
+        // whose indications the client has not enabled, and its opcodes are not these.
         if (p == null || Short(characteristic) != "2AD9" || data == null) return;
         byte[] d = data.Take(length).ToArray();
         writes.Add(d);
@@ -146,7 +151,7 @@ public static class BluetoothLEHardwareInterface
         peripherals = new[]
         {
             new Peripheral { Address = TrainerAddress, Name = TrainerName, Rssi = -58, FoundAfter = 0.4f,
-                Services = new[] { ("1818", new[] { "2A63" }), ("1826", new[] { "2AD9" }), ("1816", new[] { "2A5B" }) } },
+                Services = new[] { ("1818", new[] { "2A63", "2A66" }), ("1826", new[] { "2AD9" }), ("1816", new[] { "2A5B" }) } },
             new Peripheral { Address = StrapAddress, Name = StrapName, Rssi = -71, FoundAfter = 0.9f,
                 Services = new[] { ("180D", new[] { "2A37" }) } },
         };

@@ -1,5 +1,6 @@
 // Stand-in for Unity's JsonUtility: Unity's rules (public and [SerializeField] fields of
-// [Serializable] types, arrays and List<T>, enums as numbers, no properties, no dictionaries),
+// [Serializable] types, arrays and List<T>, enums as numbers, no properties, no dictionaries;
+// ISerializationCallbackReceiver's hooks run before writing and after reading each object),
 // with the JSON reading and writing handed to System.Text.Json.
 using System;
 using System.Collections;
@@ -12,6 +13,12 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
     public static class JsonUtility
     {
         public static string ToJson(object obj) => ToJson(obj, false);
@@ -63,6 +70,7 @@ namespace UnityEngine
 
         static void WriteObject(Utf8JsonWriter w, object obj, Type type)
         {
+            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             w.WriteStartObject();
             foreach (FieldInfo f in Fields(type))
             {
@@ -105,6 +113,7 @@ namespace UnityEngine
                     object current = f.GetValue(obj);
                     f.SetValue(obj, ReadValue(value, f.FieldType, current));
                 }
+            (obj as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         static object ReadValue(JsonElement e, Type t, object current)
