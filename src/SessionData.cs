@@ -48,9 +48,6 @@ public class SessionData
     private int countIntervalPowerLogs = 0;
     private float averageIntervalPower = 0f;
     private float maxIntervalPower = 0f;
-    /// <summary>
-    /// Never lowered by UpdateIntervalPowerStats, so it stays 0 unless set elsewhere.
-    /// </summary>
     private float minIntervalPower = 0f;
 
     [Header("Heart Rate Stats")]
@@ -71,7 +68,7 @@ public class SessionData
 
     public IntervalStats Stats;
 
-    // Ajoutez une variable privée pour suivre le dernier timestamp
+    // Variable privée pour suivre le dernier timestamp
     private float lastRecordTimestamp = -1f;
 
     // Public accessors for cached stats
@@ -169,7 +166,7 @@ public class SessionData
         totalIntervalPower += power;
         countIntervalPowerLogs++;
 
-        averageIntervalPower = (float)totalIntervalPower / countIntervalPowerLogs;
+        averageIntervalPower = totalIntervalPower / countIntervalPowerLogs;
 
         if (power > maxIntervalPower)
         {
@@ -299,7 +296,7 @@ public class SessionData
             {
                 // Rounded and clamped to the ushort range before the cast, so negative or huge
                 // readings cannot wrap.
-                ushort p = (ushort)Mathf.Clamp((int)Mathf.RoundToInt(log.Power.Value), 0, 65535);
+                ushort p = (ushort)Mathf.Clamp(Mathf.RoundToInt(log.Power.Value), 0, 65535);
                 recordMsg.SetPower(p);
             }
 
@@ -307,13 +304,13 @@ public class SessionData
             {
                 // Clamped to 254, since 255 is the FIT invalid marker for a byte field; the same
                 // rule applies to heart rate.
-                byte cad = (byte)Mathf.Clamp((int)Mathf.RoundToInt(log.Cadence.Value), 0, 254);
+                byte cad = (byte)Mathf.Clamp(Mathf.RoundToInt(log.Cadence.Value), 0, 254);
                 recordMsg.SetCadence(cad);
             }
 
             if (log.BPM != null)
             {
-                byte hr = (byte)Mathf.Clamp((int)Mathf.RoundToInt(log.BPM.Value), 0, 254);
+                byte hr = (byte)Mathf.Clamp(Mathf.RoundToInt(log.BPM.Value), 0, 254);
                 recordMsg.SetHeartRate(hr);
             }
 
@@ -368,8 +365,8 @@ public class SessionData
             var lapMsg = new LapMesg();
             lapMsg.SetStartTime(fitStartTime);
             lapMsg.SetTimestamp(sessionEnd);
-            lapMsg.SetTotalElapsedTime((float)totalSessionDurationSeconds);
-            lapMsg.SetTotalTimerTime((float)totalSessionDurationSeconds);
+            lapMsg.SetTotalElapsedTime(totalSessionDurationSeconds);
+            lapMsg.SetTotalTimerTime(totalSessionDurationSeconds);
             lapMsg.SetTotalDistance(totalDistanceMeters);
             lapMsg.SetSport(Dynastream.Fit.Sport.Cycling);
             fitEncoder.Write(lapMsg);
@@ -378,8 +375,8 @@ public class SessionData
             var sessionMsg = new SessionMesg();
             sessionMsg.SetStartTime(fitStartTime);
             sessionMsg.SetTimestamp(sessionEnd);
-            sessionMsg.SetTotalElapsedTime((float)totalSessionDurationSeconds);
-            sessionMsg.SetTotalTimerTime((float)totalSessionDurationSeconds);
+            sessionMsg.SetTotalElapsedTime(totalSessionDurationSeconds);
+            sessionMsg.SetTotalTimerTime(totalSessionDurationSeconds);
             sessionMsg.SetTotalDistance(totalDistanceMeters);
             sessionMsg.SetSport(Dynastream.Fit.Sport.Cycling);
             sessionMsg.SetSubSport(Dynastream.Fit.SubSport.Generic);
@@ -409,7 +406,7 @@ public class SessionData
             // Activity record
             var activityMsg = new ActivityMesg();
             activityMsg.SetTimestamp(sessionEnd);
-            activityMsg.SetTotalTimerTime((float)totalSessionDurationSeconds);
+            activityMsg.SetTotalTimerTime(totalSessionDurationSeconds);
             fitEncoder.Write(activityMsg);
         }
         catch (System.Exception e)

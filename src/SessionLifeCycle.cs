@@ -143,7 +143,6 @@ public class SessionLifeCycle : MonoBehaviour
                 Debug.Log("Statut inconnu.");
                 break;
         }
-    ;
     }
 
     /// <summary>
@@ -481,20 +480,20 @@ public class SessionLifeCycle : MonoBehaviour
         // A recorded ascent time takes priority over the running session clock for the summary
         // duration.
         float seconds = hasFinalAscentTime ? finalAscentSeconds : totalSessionTime;
-        TextMeshProUGUI totalDurationIntegerPartText = endItem.transform.Find("Stats/Duration/Measure")?.GetComponent<TextMeshProUGUI>();
+        TextMeshProUGUI durationText = endItem.transform.Find("Stats/Duration/Measure")?.GetComponent<TextMeshProUGUI>();
         // Example: 3725 s gives hours 1, minutes (3725 % 3600) / 60 = 2, and seconds 5, displayed
         // as "1h 2min 5s". Units that are zero are dropped from the front only.
         int hours = Mathf.FloorToInt(seconds / 3600f);
         int minutes = Mathf.FloorToInt((seconds % 3600f) / 60f);
         int restSeconds = Mathf.FloorToInt(seconds % 60f);
-        if (totalDurationIntegerPartText != null)
+        if (durationText != null)
         {
             if (hours > 0)
-                totalDurationIntegerPartText.text = $"{hours}h {minutes}min {restSeconds}s";
+                durationText.text = $"{hours}h {minutes}min {restSeconds}s";
             else if (minutes > 0)
-                totalDurationIntegerPartText.text = $"{minutes}min {restSeconds}s";
+                durationText.text = $"{minutes}min {restSeconds}s";
             else
-                totalDurationIntegerPartText.text = $"{restSeconds}s";
+                durationText.text = $"{restSeconds}s";
         }
         else
         {
@@ -554,20 +553,20 @@ public class SessionLifeCycle : MonoBehaviour
             Debug.LogWarning("SLC - EndSessionRoutine: UI 'Stats/Power/Max' not found.");
         }
 
-        TextMeshProUGUI avgBpmW = endItem.transform.Find("Stats/BPM/Avg")?.GetComponent<TextMeshProUGUI>();
-        if (avgBpmW != null)
+        TextMeshProUGUI avgBpm = endItem.transform.Find("Stats/BPM/Avg")?.GetComponent<TextMeshProUGUI>();
+        if (avgBpm != null)
         {
-            avgBpmW.text = sessionData.AverageBPM == 0 ? "--" : $"{sessionData.AverageBPM:F0} BPM";
+            avgBpm.text = sessionData.AverageBPM == 0 ? "--" : $"{sessionData.AverageBPM:F0} BPM";
         }
         else
         {
             Debug.LogWarning("SLC - EndSessionRoutine: UI 'Stats/BPM/Avg' not found.");
         }
 
-        TextMeshProUGUI maxBpmW = endItem.transform.Find("Stats/BPM/Max")?.GetComponent<TextMeshProUGUI>();
-        if (maxBpmW != null)
+        TextMeshProUGUI maxBpm = endItem.transform.Find("Stats/BPM/Max")?.GetComponent<TextMeshProUGUI>();
+        if (maxBpm != null)
         {
-            maxBpmW.text = sessionData.MaxBPM == 0 ? "--" : $"{sessionData.MaxBPM:F0} BPM";
+            maxBpm.text = sessionData.MaxBPM == 0 ? "--" : $"{sessionData.MaxBPM:F0} BPM";
         }
         else
         {
@@ -593,17 +592,17 @@ public class SessionLifeCycle : MonoBehaviour
             // Score is multiplied by 100 for display, so 0.87 shows as 87. A missing Stats object
             // falls back to 0, which displays "--".
             float score = sessionData.Stats != null ? (100f * sessionData.Stats.Score) : 0f;
-            TextMeshProUGUI threeLastStats = endItem.transform.Find("Stats/Score/Measure")?.GetComponent<TextMeshProUGUI>();
-            if (threeLastStats != null)
+            TextMeshProUGUI scoreText = endItem.transform.Find("Stats/Score/Measure")?.GetComponent<TextMeshProUGUI>();
+            if (scoreText != null)
             {
-                threeLastStats.text = score == 0 ? "--" : $"{score:F0}";
+                scoreText.text = score == 0 ? "--" : $"{score:F0}";
             }
             else
             {
                 Debug.LogWarning("SLC - EndSessionRoutine: UI 'Stats/Score/Measure' not found.");
             }
-            TextMeshProUGUI threeLastStatsLabel = endItem.transform.Find("Stats/Score/Label")?.GetComponent<TextMeshProUGUI>();
-            if (threeLastStatsLabel == null)
+            TextMeshProUGUI scoreLabel = endItem.transform.Find("Stats/Score/Label")?.GetComponent<TextMeshProUGUI>();
+            if (scoreLabel == null)
             {
                 Debug.LogWarning("SLC - EndSessionRoutine: UI 'Stats/Score/Label' not found.");
             }
@@ -682,23 +681,23 @@ public class SessionLifeCycle : MonoBehaviour
         }
 
         // Préparer le nom d'affichage backend en fonction du type de session
-        string backendSessionId = "";
+        string backendSessionName = "";
 
         switch (navigationManager.sessionType)
         {
             case Navigation.SessionType.FTP:
                 // Pour les sessions FTP, préfixer avec "FTP Workout: "
-                backendSessionId = "FTP Workout: " + navigationManager.sessionName;
+                backendSessionName = "FTP Workout: " + navigationManager.sessionName;
                 break;
 
             case Navigation.SessionType.SUMMIT:
                 // Pour les sessions Summit, préfixer avec "Summit: "
-                backendSessionId = "Summit: " + navigationManager.sessionName;
+                backendSessionName = "Summit: " + navigationManager.sessionName;
                 break;
 
             case Navigation.SessionType.FREERIDE:
                 // Pour les sessions freeride, simplement "Free ride" (pas de nom spécifique)
-                backendSessionId = "Free ride";
+                backendSessionName = "Free ride";
                 break;
         }
 
@@ -708,7 +707,7 @@ public class SessionLifeCycle : MonoBehaviour
         StartCoroutine(sessionData.SendStatsV2(
             player != null ? player.AuthToken : null,
             sessionId,
-            backendSessionId,
+            backendSessionName,
             Mathf.RoundToInt(totalSessionTime),
             dataComputationManager.Distancekm,
             finalDplus,

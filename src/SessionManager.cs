@@ -227,16 +227,16 @@ public class SessionManager : MonoBehaviour
 
     void SessionInit()
     {
-        string url = navigationManager.sessionDetails;
+        string sessionJson = navigationManager.sessionDetails;
 
 
-        if (!string.IsNullOrEmpty(url)) // Un chemin API direct est envoyé
+        if (!string.IsNullOrEmpty(sessionJson)) // Un chemin API direct est envoyé
         {
             try
             {
                 // Charger la session depuis l’API
                 // ✅ Deserialize JSON safely
-                currentSession = JsonUtility.FromJson<Session>(url);
+                currentSession = JsonUtility.FromJson<Session>(sessionJson);
 
                 Debug.Log("SessionManager - ✅ Session récupérée depuis l'API: " + currentSession.name);
 
@@ -585,8 +585,8 @@ public class SessionManager : MonoBehaviour
             if (roadGenerator != null)
             {
                 // ✅ Retrouver la bonne couleur à la fin
-                Material newRoadColor = roadPrefab.GetComponent<MeshRenderer>().sharedMaterial;
-                roadGenerator.UpdateRoadMaterial(newRoadColor);
+                Material roadMaterial = roadPrefab.GetComponent<MeshRenderer>().sharedMaterial;
+                roadGenerator.UpdateRoadMaterial(roadMaterial);
             }
         }
     }

@@ -289,7 +289,7 @@ public class SessionSelector : MonoBehaviour
         for (int i = 0; i < sessionsToAdd.Count; i++)
         {
             TrainingSessionData s = sessionsToAdd[i];
-            List<string> tmpList = new List<string> { s.name, s.sub_categorie, GetDurationString(s.duration), s.description };
+            List<string> buttonTexts = new List<string> { s.name, s.sub_categorie, GetDurationString(s.duration), s.description };
             SessionIntervalData[] intervals = s.intervals;
             Debug.Log("SSe - Categorie = " + s.categorie);
             // Offline entries always land in the offline container; online entries whose categorie
@@ -316,7 +316,7 @@ public class SessionSelector : MonoBehaviour
                 }
             // The cat value, not the target container, later decides online versus offline
             // handling on click; only a cat of exactly "offline" skips the detail request.
-            AddButtonToTransform(tmpList, s.cat, s.id, intervals, transformToEdit, s.licence=="premium");
+            AddButtonToTransform(buttonTexts, s.cat, s.id, intervals, transformToEdit, s.licence=="premium");
         }
     }
     public void AddButtonToTransform(List<string> buttonText, string sessionCat, int sessionValue, SessionIntervalData[] sessionIntervals, Transform tranformToEdit, bool isPremium = false)
@@ -399,8 +399,8 @@ public class SessionSelector : MonoBehaviour
         if (sessionIntervals != null && sessionIntervals.Length > 0)
         {
             GraphDrawer graphDrawer = graph.AddComponent<GraphDrawer>();
-            List<SessionIntervalData> internalsList = new List<SessionIntervalData>(sessionIntervals);
-            graphDrawer.DrawFromAPI(internalsList, graph.GetComponent<RectTransform>());
+            List<SessionIntervalData> intervalsList = new List<SessionIntervalData>(sessionIntervals);
+            graphDrawer.DrawFromAPI(intervalsList, graph.GetComponent<RectTransform>());
         }
         Button buttonComponent = newButton.GetComponent<Button>();
 
@@ -769,12 +769,12 @@ public class SessionSelector : MonoBehaviour
         string updateFTPUrl = "https://endlesscycle.example/ftp";
 
         // Créer l'objet FTP
-        var ftpUpdateJson = new FTPUpdateRequest
+        var ftpUpdateRequest = new FTPUpdateRequest
         {
             ftp = ftpValue
         };
 
-        string jsonData = JsonUtility.ToJson(ftpUpdateJson);
+        string jsonData = JsonUtility.ToJson(ftpUpdateRequest);
 
         using (UnityWebRequest request = new UnityWebRequest(updateFTPUrl, "PUT"))
         {

@@ -164,8 +164,7 @@ public class SessionStats
 
         // Example: score 0.8 over 300 s at zone 3 (450) and score 1 over 600 s at zone 1 (300)
         // give (360 + 300) / 750 = 0.88. Durations that sum to 0 score 1, as no list does.
-        float score = scoreCumulDiviseur > 0 ? scoreCumulDividende / scoreCumulDiviseur : 1f;
-        Score = score;
+        Score = scoreCumulDiviseur > 0 ? scoreCumulDividende / scoreCumulDiviseur : 1f;
         Debug.Log($"SSt - Score = {Score}, & en % : {(Score * 100)}. Dont : scoreCumulDividende = {scoreCumulDividende} & scoreCumulDiviseur = {scoreCumulDiviseur}");
     }
 
