@@ -81,8 +81,6 @@ public class FTPEstimator
         }
 
         // Calcul final
-        int ftpEstime = Mathf.RoundToInt(poids * wattsParKg);
-
-        return ftpEstime;
+        return Mathf.RoundToInt(poids * wattsParKg);
     }
 }

@@ -7,7 +7,6 @@ public class JsonReader : MonoBehaviour
     public Session LoadSessionFromJson()
     {
         // JsonUtility ignores unknown keys and leaves missing fields at their defaults.
-        Session session = JsonUtility.FromJson<Session>(jsonFile.text);
-        return session;
+        return JsonUtility.FromJson<Session>(jsonFile.text);
     }
 }

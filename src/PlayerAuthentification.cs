@@ -180,8 +180,7 @@ public class PlayerAuthentification : MonoBehaviour
     private Player CreatePlayerFromAPIUser(UserData user)
     {
         // Créer un nouveau joueur avec les données de l'API
-        Player playerFromAPI;
-        playerFromAPI = new Player
+        Player playerFromAPI = new Player
         {
             Name = user.username,
             Email = user.email,

@@ -183,19 +183,19 @@ public class UserAccount : MonoBehaviour
         // Needs a child named "Flag" with an Image under the language button;
         // GetComponentInChildren takes the first TextMeshProUGUI found for the language name.
         Image flag = languageButton.transform.Find("Flag").GetComponent<Image>();
-        TextMeshProUGUI language = languageButton.GetComponentInChildren<TextMeshProUGUI>();
+        TextMeshProUGUI languageButtonText = languageButton.GetComponentInChildren<TextMeshProUGUI>();
 
         // Only "fr" and "en" are handled; any other language code leaves the flag and text as they
         // were.
         switch (LocalizationManager.Instance.GetCurrentLanguage())
         {
             case "fr":
-                language.text = LocalizationManager.Instance.GetLocalizedValue("language_fr");
+                languageButtonText.text = LocalizationManager.Instance.GetLocalizedValue("language_fr");
                 flag.sprite = Resources.Load<Sprite>("Languages/FR_Flag");
                 break;
 
             case "en":
-                language.text = LocalizationManager.Instance.GetLocalizedValue("language_en");
+                languageButtonText.text = LocalizationManager.Instance.GetLocalizedValue("language_en");
                 flag.sprite = Resources.Load<Sprite>("Languages/EN_Flag");
                 break;
         }

@@ -148,7 +148,7 @@ public class UserZones
     public int GetZone(int targetPower)
     {
         // Look up from highest to lowest zone
-        int zoneIndex = 6;
+        int zoneIndex = zonesList.Length - 1;
         // Scanning downward returns the highest zone whose lower bound is at or below the power. A
         // boundary value therefore belongs to the upper zone; at an FTP of 200, 150 W is zone 3.
         while (zoneIndex >= 0 && targetPower < zonesList[zoneIndex].lowPowerLimit)
