@@ -97,8 +97,7 @@ public class BikePlayerController : MonoBehaviour
         }
         if(animator != null)
         {
-            float s = currentSpeed * animSpeedMultiplier; 
-            animator.speed = s;
+            animator.speed = currentSpeed * animSpeedMultiplier;
         }
     }
 

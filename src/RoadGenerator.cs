@@ -154,10 +154,10 @@ public class RoadGenerator : MonoBehaviour
         }
 
         // Mettre à jour le texte du panneau avec la distance en km
-        Transform borneParent = road.transform.Find("BorneParent/km");
-        if (borneParent != null)
+        Transform borneKm = road.transform.Find("BorneParent/km");
+        if (borneKm != null)
         {
-            TMPro.TextMeshPro textComponent = borneParent.GetComponent<TMPro.TextMeshPro>();
+            TMPro.TextMeshPro textComponent = borneKm.GetComponent<TMPro.TextMeshPro>();
             if (textComponent != null)
             {
                 // distance = position Z en mètres → conversion km

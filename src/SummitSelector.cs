@@ -313,19 +313,19 @@ public class SummitSelector : MonoBehaviour
         {
             // The last column maps to 495/496 of the track length, so the final point is never
             // sampled exactly and the profile ends just short of it.
-            float xPos = (float)ci / (float)CANVAS_WIDTH * totalLength; // position le long du GPX en coordonnées logiques
+            float xPos = (float)ci / CANVAS_WIDTH * totalLength; // position le long du GPX en coordonnées logiques
             // avancer l'index de segment pour couvrir xPos
             while (segIdx < n - 2 && cumulativeDist[segIdx + 1] < xPos) segIdx++;
 
-            int iPrev = Mathf.Min(segIdx + 1, n - 1);
+            int iNext = Mathf.Min(segIdx + 1, n - 1);
             float dPrev = cumulativeDist[segIdx];
-            float dNext = cumulativeDist[iPrev];
+            float dNext = cumulativeDist[iNext];
             // The floor of 1e-4 guards against a zero-length segment between two identical points,
             // which would otherwise divide by zero.
             float denom = Mathf.Max(1e-4f, dNext - dPrev);
             float t = Mathf.Clamp01((xPos - dPrev) / denom);
 
-            float elevSample = (float)Mathf.Lerp((float)points[segIdx].elevation, (float)points[iPrev].elevation, t);
+            float elevSample = Mathf.Lerp((float)points[segIdx].elevation, (float)points[iNext].elevation, t);
             colElevations[ci] = elevSample;
             // A column takes the slope of the segment it falls in; there is no interpolation
             // between segments.

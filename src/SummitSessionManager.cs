@@ -559,18 +559,18 @@ public class SummitSessionManager : MonoBehaviour
             // Here the Z offset is already divided by the earth radius, so it is an angle in
             // radians, while the X offset stays in metres until the next line divides it. The two
             // axes are converted at different steps but reach the same kind of unit.
-            float deltaZMeters = -dirZ * (float)(deplacement) / (6371000f);
+            float deltaLatRad = -dirZ * (float)(deplacement) / (6371000f);
 
             // Longitude degrees shrink with cos(latitude), so an east offset in metres is divided
             // by R·cos(lat). At 45° latitude, 10 m east is about 10 / (6371000 × 0.707) rad.
             float deltaLon = deltaXMeters / (6371000f * Mathf.Cos(Mathf.Deg2Rad * (float)firstPoint.latitude));
-            double deltaLat = firstPoint.latitude + deltaZMeters * Mathf.Rad2Deg;
-            double deltaLong = firstPoint.longitude + deltaLon * Mathf.Rad2Deg;
+            double newLat = firstPoint.latitude + deltaLatRad * Mathf.Rad2Deg;
+            double newLon = firstPoint.longitude + deltaLon * Mathf.Rad2Deg;
 
             // Every lead-in point keeps the first track elevation, so the lead-in is level and
             // adds no climbing or slope before the start gate.
             double continuedElevation = firstPoint.elevation; // altitude plate
-            newGpxPoints.Add(new GpxPoint(deltaLat, deltaLong, continuedElevation));
+            newGpxPoints.Add(new GpxPoint(newLat, newLon, continuedElevation));
         }
 
         // Étape 3 : Ajouter TOUS les points GPX originaux (depuis originalGpxStartIndex)
@@ -620,14 +620,14 @@ public class SummitSessionManager : MonoBehaviour
                     float deltaXMeters = dirLastX * (float)deplacement;
                     // As in the lead-in, Z is converted to radians here and X only on the next
                     // line.
-                    float deltaZMeters = dirLastZ * (float)deplacement / R;
+                    float deltaLatRad = dirLastZ * (float)deplacement / R;
                     
                     float deltaLon = deltaXMeters / (R * Mathf.Cos(Mathf.Deg2Rad * (float)beforeLastPoint.latitude));
-                    double deltaLat = lastPoint.latitude + deltaZMeters * Mathf.Rad2Deg;
-                    double deltaLong = lastPoint.longitude + deltaLon * Mathf.Rad2Deg;
+                    double newLat = lastPoint.latitude + deltaLatRad * Mathf.Rad2Deg;
+                    double newLon = lastPoint.longitude + deltaLon * Mathf.Rad2Deg;
                     
                     double continuedElevation = lastPoint.elevation; // altitude plate
-                    newGpxPoints.Add(new GpxPoint(deltaLat, deltaLong, continuedElevation));
+                    newGpxPoints.Add(new GpxPoint(newLat, newLon, continuedElevation));
                 }
             }
         }
@@ -803,7 +803,6 @@ public class SummitSessionManager : MonoBehaviour
         // A session already marked Terminee is not completed a second time.
         if (sessionLifeCycle != null && sessionLifeCycle.sessionStatus != SessionLifeCycle.SessionStatus.Terminee)
         {
-            var dataManager = UnityEngine.Object.FindObjectOfType<DataComputationManager>();
             sessionLifeCycle.CompleteSessionWithAscentTime(ascentElapsedSeconds, elevationGainMeters);
         }
     }
@@ -817,8 +816,6 @@ public class SummitSessionManager : MonoBehaviour
     private void UpdateAscentTimer()
     {
         if (bikeController == null || roadSplineGenerator == null) return;
-
-        int currentIndex = bikeController.GetCurrentSplineIndex();
 
         // Before the start, the display is reset to "--" every frame, and only when it differs, so
         // text written elsewhere before the start does not stay on screen.
@@ -1017,11 +1014,11 @@ public class SummitSessionManager : MonoBehaviour
             this.currentSplineIndex = currentSplineIndex;
             
             // Obtenir la pente en pourcentage depuis le RoadSplineGenerator
-            float slopeDegrees = roadSplineGenerator.GetSlopeAtIndex(this.currentSplineIndex);
+            float slopePercent = roadSplineGenerator.GetSlopeAtIndex(this.currentSplineIndex);
             
             // Convertir la pente en dixièmes de pourcent
-            int grade = Mathf.RoundToInt(slopeDegrees * 10f);
-            Debug.Log($"SSM - UpdateGrade: Pente à l'index {this.currentSplineIndex}: {slopeDegrees}% -> {grade} tenths of percent");
+            int grade = Mathf.RoundToInt(slopePercent * 10f);
+            Debug.Log($"SSM - UpdateGrade: Pente à l'index {this.currentSplineIndex}: {slopePercent}% -> {grade} tenths of percent");
             UpdateGradeValue(grade);
         }
     }
