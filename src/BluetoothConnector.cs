@@ -25,9 +25,9 @@ public class BluetoothConnector
     private const string CYCLING_POWER_SERVICE = "1818";
     private const string POWER_MEASUREMENT = "2A63";
     private const string FITNESS_MACHINE_ERG_SERVICE = "1826";
-    private const string FITNESS_MACHINE_ERG_MEASUREMENT = "2AD9"; // Fitness Machine Control Point
+    private const string FITNESS_MACHINE_CONTROL_POINT = "2AD9"; // Fitness Machine Control Point
     private const string CYCLING_POWER_ERG_SERVICE = "1818";
-    private const string CYCLING_POWER_ERG_MEASUREMENT = "2A66"; // Cycling Power Control Point
+    private const string CYCLING_POWER_CONTROL_POINT = "2A66"; // Cycling Power Control Point
 
     // Variables stockants les UUID du service & de la caractéristique permettant le calcul ERG
     private string THIS_DEVICE_ERG_SERVICE;
@@ -98,8 +98,8 @@ public class BluetoothConnector
             device.UpdateConnectionState(DeviceConnectionState.Connected);
             connectionCallback(true);
         },
-        (serviceUuid128, serviceUuid) => {
-            Debug.Log($"BCo - ConnectToDevice : Service trouvé - UUID: {serviceUuid}, 128bits: {serviceUuid128}");
+        (address, serviceUuid) => {
+            Debug.Log($"BCo - ConnectToDevice : Service trouvé - UUID: {serviceUuid}, 128bits: {address}");
                  if (BluetoothDataManager.interestingServiceUUIDs.Contains(serviceUuid))
                 {
                     servicesToSubscribe.Add(new BluetoothService(serviceUuid, false));
@@ -109,7 +109,7 @@ public class BluetoothConnector
                 // Ajout spécifique pour Coros (cadence)
                 if (serviceUuid == "Cycling Power")
                 {
-                    servicesToSubscribe.Add(new BluetoothService("1818", false));
+                    servicesToSubscribe.Add(new BluetoothService(CYCLING_POWER_SERVICE, false));
                     Debug.Log($"BCo - ConnectToDevice : Service ajouté - UUID: 1818");
                 }
 
@@ -126,32 +126,32 @@ public class BluetoothConnector
                     Debug.Log($"BCo - ConnectToDevice :Service ajouté - UUID: 180D");
                 }
         },
-        (serviceUuid, serviceUUID, characteristicUUID) =>
+        (address, serviceUUID, characteristicUUID) =>
         {
             Debug.Log($"BCo - ConnectToDevice : Caractéristiques trouvé - Service UUID: {serviceUUID} & Caractéristiques UUID: {characteristicUUID}");
             // Exemple : Cycling Power pour Zwift
-            if (serviceUUID == "Cycling Power" || serviceUUID == "1818")
+            if (serviceUUID == "Cycling Power" || serviceUUID == CYCLING_POWER_ERG_SERVICE)
             {
-                if (characteristicUUID == CYCLING_POWER_ERG_MEASUREMENT && THIS_DEVICE_ERG_SERVICE == null)
+                if (characteristicUUID == CYCLING_POWER_CONTROL_POINT && THIS_DEVICE_ERG_SERVICE == null)
                 {
-                    Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Zwift' : {CYCLING_POWER_ERG_SERVICE} & {CYCLING_POWER_ERG_MEASUREMENT}");
+                    Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Zwift' : {CYCLING_POWER_ERG_SERVICE} & {CYCLING_POWER_CONTROL_POINT}");
                     THIS_DEVICE_ERG_SERVICE = CYCLING_POWER_ERG_SERVICE;
-                    THIS_DEVICE_ERG_CHARACTERISTIC = CYCLING_POWER_ERG_MEASUREMENT;
+                    THIS_DEVICE_ERG_CHARACTERISTIC = CYCLING_POWER_CONTROL_POINT;
                 }
             }
 
             // Exemple : Fitness Machine pour Decathlon Coach
-            if (serviceUUID == "Cycling Power" || serviceUUID == "1826")
+            if (serviceUUID == "Cycling Power" || serviceUUID == FITNESS_MACHINE_ERG_SERVICE)
             {
-                if (characteristicUUID == FITNESS_MACHINE_ERG_MEASUREMENT)
+                if (characteristicUUID == FITNESS_MACHINE_CONTROL_POINT)
                 {
                     // The commands sent are Fitness Machine opcodes, so this control point takes
                     // priority; a Cycling Power control point is used only when the device has none.
                     if (THIS_DEVICE_ERG_SERVICE != FITNESS_MACHINE_ERG_SERVICE)
                     {
-                        Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Decat' : {FITNESS_MACHINE_ERG_SERVICE} & {FITNESS_MACHINE_ERG_MEASUREMENT}");
+                        Debug.Log($"BCo - ConnectToDevice : Ajout ERG 'Decat' : {FITNESS_MACHINE_ERG_SERVICE} & {FITNESS_MACHINE_CONTROL_POINT}");
                         THIS_DEVICE_ERG_SERVICE = FITNESS_MACHINE_ERG_SERVICE;
-                        THIS_DEVICE_ERG_CHARACTERISTIC = FITNESS_MACHINE_ERG_MEASUREMENT;
+                        THIS_DEVICE_ERG_CHARACTERISTIC = FITNESS_MACHINE_CONTROL_POINT;
                     }
                 }
             }

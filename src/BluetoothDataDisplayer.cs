@@ -60,19 +60,18 @@ public class BluetoothDataDisplayer : MonoBehaviour
     }
 
     /// <summary>
-    /// The parameter holds kilometres despite its name, with the same metre and kilometre switch at
-    /// 1 km.
+    /// The distance is in kilometres; below 1 km it is shown in metres.
     /// </summary>
-    private void DisplayDistance(float distancekmh)
+    private void DisplayDistance(float distanceKm)
     {
-        if (distancekmh < 1f)
+        if (distanceKm < 1f)
         {
-            distanceText.text = (distancekmh * 1000f).ToString("F0") + " m";
+            distanceText.text = (distanceKm * 1000f).ToString("F0") + " m";
         }
 
         else
         {
-            distanceText.text = distancekmh.ToString("F2") + " km";
+            distanceText.text = distanceKm.ToString("F2") + " km";
         }
     }
 

@@ -93,18 +93,16 @@ public class CyclingPhysics
         float epsilon = 0.01f;
         float vResult = 0f;
 
-        float totalMass = totalWeight;
-
         while (vHigh - vLow > epsilon)
         {
             vResult = (vLow + vHigh) / 2f;
 
             // These are power terms (force × speed) compared against watts. 0.18375 equals 0.5 ×
             // rho × CdA; wind in km/h adds to the air speed as in UpdateSpeedWithInertia.
-            float Fr = totalMass * g * Cr * vResult;
+            float Fr = totalWeight * g * Cr * vResult;
             float Fd = 0.18375f * Mathf.Pow(vResult + wind / 3.6f, 2) * vResult;
             float rad = Mathf.Atan(grade / 1000f);
-            float Fg = totalMass * g * Mathf.Sin(rad) * vResult;
+            float Fg = totalWeight * g * Mathf.Sin(rad) * vResult;
 
             if ((Fr + Fd + Fg) > power)
                 vHigh = vResult;

@@ -35,9 +35,9 @@ public class ERGManager
         UpdateTargetPower();
     }
 
-    public void LowerFTP(int subdedPower = 5)
+    public void LowerFTP(int subtractedPower = 5)
     {
-        userFTP -= subdedPower;
+        userFTP -= subtractedPower;
         OnUserFTPChanged?.Invoke(userFTP);
         UpdateTargetPower();
     }
@@ -82,9 +82,9 @@ public class ERGManager
         SendTargetPowerToHT();
     }
 
-    public void LowerTargetPower(int subdedPower = 5) 
+    public void LowerTargetPower(int subtractedPower = 5) 
     {
-        targetPower -= subdedPower;
+        targetPower -= subtractedPower;
         SendTargetPowerToHT();
     }
 

@@ -42,9 +42,9 @@ public class GradeManager
         SendGradeToHT();
     }
 
-    public void LowerGrade(int subdedGrade = 5)
+    public void LowerGrade(int subtractedGrade = 5)
     {
-        grade -= subdedGrade;
+        grade -= subtractedGrade;
         SendGradeToHT();
     }
 

@@ -112,7 +112,7 @@ public class SpeedFromPowerCalculator : MonoBehaviour
             if (required > pWheel) hi = mid; else lo = mid;
         }
 
-        float roots = 0.5f * (lo + hi);
-        return Mathf.Max(0f, roots * 3.6f);
+        float speedMs = 0.5f * (lo + hi);
+        return Mathf.Max(0f, speedMs * 3.6f);
     }
 }
