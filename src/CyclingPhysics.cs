@@ -76,7 +76,7 @@ public class CyclingPhysics
         float newSpeed = v + acceleration * deltaTime;
 
         this.currentSpeed = newSpeed;
-        this.instantComputedSpeedKMH = currentSpeed * 3.6f;
+        this.instantComputedSpeedKMH = this.currentSpeed * 3.6f;
 
         return speedCompliance(newSpeed, power);
     }
