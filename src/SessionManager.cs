@@ -230,7 +230,7 @@ public class SessionManager : MonoBehaviour
         string sessionJson = navigationManager.sessionDetails;
 
 
-        if (!string.IsNullOrEmpty(sessionJson)) // Un chemin API direct est envoyé
+        if (!string.IsNullOrEmpty(sessionJson)) // Le détail de la session est envoyé en JSON
         {
             try
             {
